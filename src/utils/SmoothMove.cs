@@ -72,9 +72,8 @@ namespace utils
                 area_dis = hit.distance;
             }
             float fov = Camera.main.fieldOfView;
-            // Mathf.Tan takes radians but fieldOfView is in degrees, so this width follows from
-            // the code as written.
-            width_MapInCamera = 2 * Mathf.Tan(fov / 2) * area_dis;
+            // fieldOfView is in degrees and Mathf.Tan takes radians.
+            width_MapInCamera = 2 * Mathf.Tan(fov / 2 * Mathf.Deg2Rad) * area_dis;
 
             //初始化属性
             lineRenderer = GetComponent<LineRenderer>();
@@ -159,15 +158,15 @@ namespace utils
 
             // Least-squares slope of camera x over time for the last 8 drag samples gives the
             // release speed.
-            var cam_average = hop.accumulate(camPos, 0.0f, (float a, float b) => { return a + b; }) / camPos.Length;
-            var tm_average = hop.accumulate(caTime, 0.0f, (float a, float b) => { return a + b; }) / caTime.Length;
+            var cam_average = hop.accumulate<float>(camPos, 0.0f, (float a, float b) => { return a + b; }) / camPos.Length;
+            var tm_average = hop.accumulate<float>(caTime, 0.0f, (float a, float b) => { return a + b; }) / caTime.Length;
             var cov = 0.0f;
             for (int i = 0; i < camPos.Length; ++i)
             {
                 cov += ((camPos[i] - cam_average) * (caTime[i] - tm_average));
             }
 
-            var var = hop.accumulate(caTime, 0.0f, (float a, float b) =>
+            var var = hop.accumulate<float>(caTime, 0.0f, (float a, float b) =>
             {
                 return a + (b - tm_average) * (b - tm_average);
             });

@@ -230,7 +230,7 @@ namespace stick.ai
             attackTimer -= Time.deltaTime;
             // This re-issues an attack that was overridden by Defense while the king is free
             // during the wait.
-            if (currIsWait && mineManager.currInstruction == Instruction.Defense && mineManager.CurrStatus == KingStatus.Free)
+            if (currIsWait && mineManager.currInstruction == Instruction.Defense && mineManager.CurrStatus == AIManager.EManagerStatus.Defense)
                 mineManager.setKingStatus(Instruction.Attack);
 
             // A wave is ordered only while not waiting and not attacking, and attackTimer becomes

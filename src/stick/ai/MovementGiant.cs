@@ -3,7 +3,6 @@ using DG.Tweening;
 using stick.weapon;
 using stick.dao;
 using stick.role;
-using stick.form;
 
 /// <summary>
 /// 巨鳖

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using stick.role;
 using stick.dao;
-using stick.form;
 using stick.weapon;
 
 /// <summary>

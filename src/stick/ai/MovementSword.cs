@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using stick.role;
-using stick.battle;
 using stick.dao;
 using stick.tool;
 

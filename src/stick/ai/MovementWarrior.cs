@@ -2,7 +2,6 @@ using UnityEngine;
 using stick.role;
 using stick.dao;
 using stick.tool;
-using stick.battle;
 
 namespace stick.ai
 {

@@ -239,8 +239,8 @@ namespace stick.ui
 		public static bool haveMore;
 		public void on_dialog_close_Callback(EDialogEvent type)
 		{
-			// Only a No answer quits the application. Any other answer leaves the menu open.
-			if(type == EDialogEvent.EDE_No)
+			// Only a Cancel answer quits the application. Any other answer leaves the menu open.
+			if(type == EDialogEvent.Cancel)
 			{
 				Application.Quit();
 			}

@@ -1,0 +1,40 @@
+// Plain stand-in for Unity's AudioSource: silent; tracks playing and paused over unscaled time.
+namespace UnityEngine
+{
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public bool loop;
+
+        [System.NonSerialized] bool _playing;
+        [System.NonSerialized] bool _paused;
+        [System.NonSerialized] float _time;
+
+        /// True while a clip plays and is not paused; a clip without loop ends after its length.
+        public bool isPlaying { get { return _playing && !_paused; } }
+
+        public void Play()
+        {
+            _playing = clip != null;
+            _paused = false;
+            _time = 0f;
+        }
+
+        public void Stop()
+        {
+            _playing = false;
+            _paused = false;
+        }
+
+        public void Pause() { _paused = true; }
+        public void UnPause() { _paused = false; }
+
+        void Update()
+        {
+            if (!isPlaying || loop) return;
+            _time += Time.unscaledDeltaTime;
+            if (clip == null || _time >= clip.length) _playing = false;
+        }
+    }
+}

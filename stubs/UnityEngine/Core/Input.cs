@@ -1,0 +1,24 @@
+// Plain stand-in for the Unity engine: Input, keys pressed by the host through Engine.PressKey.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        internal static readonly HashSet<KeyCode> pending = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> current = new HashSet<KeyCode>();
+
+        // A press from the host is a full press and release within one frame.
+        public static bool GetKeyDown(KeyCode key) { return current.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return current.Contains(key); }
+        public static bool GetKey(KeyCode key) { return current.Contains(key); }
+    }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Menu = 319
+    }
+}

@@ -1,0 +1,9 @@
+// Plain stand-in for the Unity engine: Screen, a fixed 1920 x 1080 phone screen in landscape.
+namespace UnityEngine
+{
+    public static class Screen
+    {
+        public static int width { get { return 1920; } }
+        public static int height { get { return 1080; } }
+    }
+}

@@ -1,0 +1,7 @@
+// Plain stand-in for Unity's MeshRenderer.
+namespace UnityEngine
+{
+    public class MeshRenderer : Renderer
+    {
+    }
+}

@@ -1,0 +1,9 @@
+// Plain stand-in for UnityEngine.UI.Graphic: a UI element's colour.
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+    }
+}

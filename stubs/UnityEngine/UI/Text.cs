@@ -1,0 +1,9 @@
+// Plain stand-in for UnityEngine.UI.Text.
+namespace UnityEngine.UI
+{
+    public class Text : Graphic
+    {
+        public string text = "";
+        public int fontSize = 14;
+    }
+}
