@@ -180,7 +180,13 @@ namespace stick.ui
                 //1.backup user data ,game_progress, relation_progress_upgrade, global_data
                 if (!System.IO.File.Exists(Application.persistentDataPath + "/stickwar_user.db"))
                 {
+                    // The user database starts as the bundled one, which holds the tables; its
+                    // default global_data row gives way to the moved one.
+                    WWW userwww = new WWW(Application.streamingAssetsPath + "/stickwar_user.db");
+                    yield return userwww;
+                    System.IO.File.WriteAllBytes(Application.persistentDataPath + "/stickwar_user.db", userwww.bytes);
                     SQLOperator userDB_connect = new SQLOperator("URI=file:" + Application.persistentDataPath + "/stickwar_user.db");
+                    userDB_connect.executeUpdateSQL("DELETE FROM `global_data`;");
                     IDataReader reader;
                     //1.1 game_progress
                     reader = gameDB_connect.executeQuerySQL("SELECT `id`,`difficult`,`time`,`upgradePoint`,`currLevel`,`is_unlimited`,`zombies` FROM `game_progress`;");
@@ -199,10 +205,10 @@ namespace stick.ui
                     {
                         stringBuilder.Append(listStrData[i]);
                         // Rows are joined with commas and the last ends with ";"; with zero rows
-                        // the statement is only the INSERT header.
+                        // nothing is inserted.
                         stringBuilder.Append((i == listStrData.Count - 1) ? ";" : ",");
                     }
-                    userDB_connect.executeUpdateSQL(stringBuilder.ToString());
+                    if (listStrData.Count > 0) userDB_connect.executeUpdateSQL(stringBuilder.ToString());
 
                     //1.2 global_data
                     reader = gameDB_connect.executeQuerySQL("SELECT `diamond`,`totalLevel`,`prop0`,`prop1`,`prop2`,`prop3`,`prop4`,`prop5`,`prop6`,`prop7` FROM `global_data`;");
@@ -231,7 +237,7 @@ namespace stick.ui
                         stringBuilderData.Append(listStrData[i]);
                         stringBuilderData.Append((i == listStrData.Count - 1) ? ";" : ",");
                     }
-                    userDB_connect.executeUpdateSQL(stringBuilderData.ToString());
+                    if (listStrData.Count > 0) userDB_connect.executeUpdateSQL(stringBuilderData.ToString());
 
                     //1.3 relation_progress_upgrade
                     reader = gameDB_connect.executeQuerySQL("SELECT `id`,`progress_id`,`upgrade_id`,`upgrade_level` FROM `relation_progress_upgrade`;");
@@ -249,7 +255,7 @@ namespace stick.ui
                         stringBuilderU.Append(listStrData[i]);
                         stringBuilderU.Append((i == listStrData.Count - 1) ? ";" : ",");
                     }
-                    userDB_connect.executeUpdateSQL(stringBuilderU.ToString());
+                    if (listStrData.Count > 0) userDB_connect.executeUpdateSQL(stringBuilderU.ToString());
 
                     userDB_connect.closeDB();
                     userDB_connect = null;

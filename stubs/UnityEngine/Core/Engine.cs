@@ -248,6 +248,17 @@ namespace UnityEngine
             else objects.Insert(0, go);
         }
 
+        /// <summary>The live root objects: the active scene's and those kept by DontDestroyOnLoad.</summary>
+        public static List<GameObject> RootObjects()
+        {
+            List<GameObject> list = new List<GameObject>();
+            foreach (GameObject go in objects)
+            {
+                if (go.transform.parent == null && go.IsLive) list.Add(go);
+            }
+            return list;
+        }
+
         internal static List<GameObject> SceneRoots()
         {
             List<GameObject> list = new List<GameObject>();

@@ -1,0 +1,4 @@
+namespace player
+{
+    public static class BattleScene { public static void Register() { } }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using player;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace tests
+{
+    /// <summary>
+    /// Base of the tests: each starts the game through the player's own setup on a fresh save folder.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string SaveDir;
+
+        protected GameTest()
+        {
+            SaveDir = Path.Combine(Path.GetTempPath(), "game_test_" + Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// Starts the player and runs frames until the main menu is up.
+        /// </summary>
+        protected void StartToMainMenu()
+        {
+            GamePlayer.Start(SaveDir);
+            RunUntilScene("MainScene");
+            Engine.Run(0.5f);
+        }
+
+        protected void RunUntilScene(string name, float maxSeconds = 10f)
+        {
+            for (float t = 0; t < maxSeconds && SceneManager.GetActiveScene().name != name; t += Engine.FrameStep)
+            {
+                Engine.Frame();
+            }
+            Assert.Equal(name, SceneManager.GetActiveScene().name);
+        }
+
+        protected static GameObject Find(string path)
+        {
+            GameObject go = Commands.Find(path);
+            Assert.True(go != null, "no object at " + path);
+            return go;
+        }
+
+        protected static void Click(string path)
+        {
+            Assert.True(UIInput.Click(Find(path)), path + " is not clickable");
+            Engine.Frame();
+        }
+
+        protected static string TextAt(string path)
+        {
+            return Find(path).GetComponent<Text>().text;
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            stick.dao.Server.destoryInstance();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            try { Directory.Delete(SaveDir, true); } catch (IOException) { }
+        }
+    }
+}
