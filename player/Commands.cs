@@ -113,17 +113,29 @@ namespace player
         }
 
         /// <summary>
-        /// The object at a '/' path whose first name is a root object of the scene.
+        /// The object at a '/' path whose first name is a root object of the scene; "name#N" picks
+        /// the N-th (from 0) of children sharing a name (instantiated items).
         /// </summary>
         public static GameObject Find(string path)
         {
-            string[] names = path.Split(new[] { '/' }, 2);
+            string[] names = path.Split('/');
             foreach (GameObject root in Engine.RootObjects())
             {
                 if (root.name != names[0]) continue;
-                if (names.Length == 1) return root;
-                Transform t = root.transform.Find(names[1]);
+                Transform t = root.transform;
+                for (int i = 1; i < names.Length && t != null; i++) t = child(t, names[i]);
                 if (t != null) return t.gameObject;
+            }
+            return null;
+        }
+
+        private static Transform child(Transform parent, string name)
+        {
+            int hash = name.LastIndexOf('#'), index;
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out index)) return parent.Find(name);
+            foreach (Transform c in parent)
+            {
+                if (c.name == name.Substring(0, hash) && index-- == 0) return c;
             }
             return null;
         }
@@ -155,6 +167,7 @@ namespace player
             Toggle toggle = t.GetComponent<Toggle>();
             if (toggle != null) sb.Append(toggle.isOn ? " [on]" : " [off]");
             Image image = t.GetComponent<Image>();
+            if (image != null && image.sprite != null) sb.Append(" sprite=").Append(image.sprite.name);
             if (image != null && image.fillAmount < 1f) sb.Append(" fill=").Append(image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
             _out.WriteLine(sb.ToString());
             for (int i = 0; i < t.childCount; i++) print(t.GetChild(i), depth + 1);

@@ -22,6 +22,8 @@ namespace player
             }
             GamePlayer.Start(save);
             new Commands(Console.Out).Run(Console.In);
+            // As the engine does on quitting: PlayerPrefs are written and the quit hooks run.
+            UnityEngine.Application.Quit();
             return 0;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using player;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -21,6 +22,31 @@ namespace tests
         protected GameTest()
         {
             SaveDir = Path.Combine(Path.GetTempPath(), "game_test_" + Guid.NewGuid().ToString("N"));
+            ResetGameSingletons();
+        }
+
+        /// <summary>
+        /// A new process would start without the game's data singletons; the tests share one.
+        /// </summary>
+        protected static void ResetGameSingletons()
+        {
+            stick.dao.Server.destoryInstance();
+            typeof(stick.dao.XMLConfigure).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>
+        /// The save folder holds the shipped data as the loading screen copies it, without a scene.
+        /// </summary>
+        protected void UseShippedData()
+        {
+            string streaming = GamePlayer.PrepareStreamingAssets(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"));
+            Engine.Reset();
+            Directory.CreateDirectory(SaveDir);
+            foreach (string name in new[] { "stickwar.db", "stickwar_user.db", "game_level_configure.xml" })
+            {
+                File.Copy(Path.Combine(streaming, name), Path.Combine(SaveDir, name));
+            }
+            Engine.SetDataPaths(streaming, SaveDir);
         }
 
         /// <summary>
@@ -63,7 +89,7 @@ namespace tests
         public void Dispose()
         {
             Engine.Reset();
-            stick.dao.Server.destoryInstance();
+            ResetGameSingletons();
             GC.Collect();
             GC.WaitForPendingFinalizers();
             try { Directory.Delete(SaveDir, true); } catch (IOException) { }

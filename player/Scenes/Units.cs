@@ -161,17 +161,18 @@ namespace player
             animator.AddEvent("run", 0.75f, "onGiantWalk");
             // Slams on the floor in front ("<kind>_effective"), or, against a kite, the weapon swung
             // upward: armed on upon_effective, striking what it touched on upon_invalid.
-            string[,] attacks =
+            string[][] attacks =
             {
-                { "attack_1", "slam" }, { "attack_2", "sweep" }, { "attack_tread", "tread" }, { "attack_upon", "upon" },
+                new[] { "attack_1", "slam_effective" },
+                new[] { "attack_2", "sweep_invalid", "sweep_effective" },
+                new[] { "attack_tread", "tread_effective" },
+                new[] { "attack_upon", "upon_effective", "upon_invalid" },
             };
-            for (int i = 0; i < attacks.GetLength(0); i++)
+            foreach (string[] attack in attacks)
             {
-                string state = attacks[i, 0], kind = attacks[i, 1];
-                animator.AddState(state, 1.2f, "idle");
-                if (kind != "slam") animator.AddEvent(state, 0.3f, "onAttackAction", (kind == "upon" ? "upon_effective" : kind + "_invalid"));
-                animator.AddEvent(state, 0.7f, "onAttackAction", kind == "upon" ? "upon_invalid" : kind + "_effective");
-                animator.AddEvent(state, 1.2f, "onAttackAction", kind + "_end");
+                animator.AddState(attack[0], 1.2f, "idle");
+                for (int i = 1; i < attack.Length; i++) animator.AddEvent(attack[0], 0.7f - 0.4f * (attack.Length - 1 - i), "onAttackAction", attack[i]);
+                animator.AddEvent(attack[0], 1.2f, "onAttackAction", "attack_end");
             }
 
             GameObject weapon = Build.Node(go, "weapon", false);
