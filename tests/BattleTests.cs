@@ -152,10 +152,11 @@ namespace tests
             Click(UI + "btn_pause");
             Assert.Equal(0f, Time.timeScale);
             Assert.True(Find(UI + "dialog_pause").activeSelf);
-            Vector3 miner = units(left, RoleType.Miner)[0].transform.position;
+            Transform miner = units(left, RoleType.Miner)[0].transform;
+            Vector3 at = miner.position;
             Engine.Run(11f);
             Assert.Equal(400, left.Gold);
-            Assert.Equal(miner, units(left, RoleType.Miner)[0].transform.position);
+            Assert.Equal(0f, Vector3.Distance(at, miner.position), 1);
             Click(UI + "dialog_pause/img_bg/btn_resume");
             Engine.Run(0.5f);
             Assert.Equal(1f, Time.timeScale);

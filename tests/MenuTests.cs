@@ -263,15 +263,6 @@ namespace tests
         }
 
         [Fact]
-        public void SignIn_DoubleAsksTheHostForAVideoAndNotCompletedGrantsNothing()
-        {
-            StartToMainMenu();
-            Assert.Contains("[host] rewarded video", output(() => Click(Sign + "img_content/btn_double")));
-            Assert.Equal(100, server.getDiamond());
-            Assert.True(interactable(Sign + "img_content/btn_sign"));
-        }
-
-        [Fact]
         public void Shop_FromTheMainMenuListsSelectsBuysAndRefusesWithoutDiamonds()
         {
             StartToMainMenu();
@@ -371,6 +362,7 @@ namespace tests
             Assert.Equal(new[] { result }, listener.results);
             Assert.Empty(other.results);
             string log = output(() => Click(Sign + "img_content/btn_double"));
+            Assert.Contains("[host] rewarded video", log);
             Assert.Equal(diamonds, server.getDiamond());
             Assert.Equal(answer == "failed", log.Contains("未观看视频广告不能获得奖励哦"));
         }

@@ -32,7 +32,7 @@ namespace player
         /// castle archers' line), idle (the defending army) and alarm (an enemy past it is attacked).
         /// </summary>
         static readonly string[] lines = { "home", "spike", "idle", "alarm" };
-        static readonly float[] lineX = { 37f, 33f, 26f, 15f };
+        static readonly float[] lineX = { 37f, 33f, 26f, 12f };
 
         public static void Register()
         {
@@ -100,7 +100,7 @@ namespace player
             floor.transform.position = new Vector3(0, -0.02f, LaneZ);
             BoxCollider box = floor.AddComponent<BoxCollider>();
             box.center = new Vector3(0, -0.5f, 0);
-            box.size = new Vector3(120, 1, 60);
+            box.size = new Vector3(200, 1, 60);
         }
 
         /// <summary>

@@ -13,9 +13,9 @@ namespace player
     /// </summary>
     public static class MapScene
     {
-        public const string LockPath = "Prefabs/map_lock";
-        public const string BtnItemPath = "Prefabs/upgrade_btn_item";
-        public const string OptionItemPath = "Prefabs/upgrade_option_item";
+        private const string LockPath = "Prefabs/map_lock";
+        private const string BtnItemPath = "Prefabs/upgrade_btn_item";
+        private const string OptionItemPath = "Prefabs/upgrade_option_item";
 
         public static void Register()
         {
@@ -38,6 +38,9 @@ namespace player
             Engine.RegisterScene("GameMap", gameMap);
         }
 
+        /// <summary>
+        /// A UI root object (a canvas or a prefab's root) with the given components.
+        /// </summary>
         private static GameObject uiRoot(string name, params Type[] components)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));

@@ -95,12 +95,11 @@ namespace player
         /// <summary>
         /// The arrow held before a shot (hidden until "getArrow").
         /// </summary>
-        static GameObject hand(GameObject go, IMovement movement, float height)
+        static void hand(GameObject go, IMovement movement, float height)
         {
             GameObject arrow = Build.Hidden(Build.Node(go, "arrow_on_hand", false));
             arrow.transform.localPosition = new Vector3(0.3f, height, 0.4f);
             Build.Set(movement, "arrow_on_hand", arrow);
-            return arrow;
         }
 
         static Object miner()
@@ -160,7 +159,8 @@ namespace player
             animator.AddEvent("run", 0.25f, "onGiantWalk");
             animator.AddEvent("run", 0.75f, "onGiantWalk");
             // Slams on the floor in front ("<kind>_effective"), or, against a kite, the weapon swung
-            // upward: armed on upon_effective, striking what it touched on upon_invalid.
+            // upward: armed on upon_effective, striking what it touched on upon_invalid. The last
+            // event of a strike comes at 0.7 s, one before it at 0.3 s.
             string[][] attacks =
             {
                 new[] { "attack_1", "slam_effective" },
@@ -171,7 +171,7 @@ namespace player
             foreach (string[] attack in attacks)
             {
                 animator.AddState(attack[0], 1.2f, "idle");
-                for (int i = 1; i < attack.Length; i++) animator.AddEvent(attack[0], 0.7f - 0.4f * (attack.Length - 1 - i), "onAttackAction", attack[i]);
+                for (int i = 1; i < attack.Length; i++) animator.AddEvent(attack[0], i == attack.Length - 1 ? 0.7f : 0.3f, "onAttackAction", attack[i]);
                 animator.AddEvent(attack[0], 1.2f, "onAttackAction", "attack_end");
             }
 
