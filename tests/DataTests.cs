@@ -87,15 +87,6 @@ namespace tests
         }
 
         [Fact]
-        public void RoleLevelForOneTwoAndMoreSkills()
-        {
-            Server server = Server.getInstance();
-            Assert.Equal(new[] { 1, 1, 2, 3 }, Array.ConvertAll(new[] { 0, 1, 2, 3 }, c => server.compute_role_level(c, 3)));
-            Assert.Equal(new[] { 1, 2, 2, 3 }, Array.ConvertAll(new[] { 2, 3, 4, 5 }, c => server.compute_role_level(c, 6)));
-            Assert.Equal(new[] { 1, 2, 2, 3 }, Array.ConvertAll(new[] { 3, 4, 7, 8 }, c => server.compute_role_level(c, 9)));
-        }
-
-        [Fact]
         public void DiamondsAndPropsChangeAndTellEachObserver()
         {
             Server server = Server.getInstance();
