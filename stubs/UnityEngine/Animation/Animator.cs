@@ -31,7 +31,6 @@ namespace UnityEngine
         {
             public StateEntry state;
             public float time;
-            public int loops;
             public int nextEvent;
             public int version;
         }
@@ -76,7 +75,6 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) { Params[name] = value; }
-        public bool GetBool(string name) { object v; return Params.TryGetValue(name, out v) && v is bool && (bool)v; }
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
@@ -110,10 +108,7 @@ namespace UnityEngine
             if (ls.state == null) ls.state = Find(null, layerIndex);
             if (ls.state != null)
             {
-                info.name = ls.state.name;
                 info.shortNameHash = StringToHash(ls.state.name);
-                info.length = ls.state.length;
-                info.normalizedTime = ls.loops + (ls.state.length > 0f ? ls.time / ls.state.length : 0f);
             }
             return info;
         }
@@ -144,7 +139,6 @@ namespace UnityEngine
         {
             ls.state = s;
             ls.time = 0f;
-            ls.loops = 0;
             ls.nextEvent = 0;
             ++ls.version;
         }
@@ -193,10 +187,6 @@ namespace UnityEngine
                     float carry = ls.time;
                     Enter(ls, next);
                     ls.time = carry;
-                }
-                else
-                {
-                    ++ls.loops;
                 }
             }
         }

@@ -3,12 +3,6 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        internal string name;
-
         public int shortNameHash { get; internal set; }
-        public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-
-        public bool IsName(string name) { return this.name != null && this.name == name; }
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         public float length { get; private set; }
 
-        public AudioClip() { length = 1f; }
-
         public AudioClip(string name, float length = 1f)
         {
             this.name = name;

@@ -21,12 +21,6 @@ namespace UnityEngine
             _time = 0f;
         }
 
-        public void Stop()
-        {
-            _playing = false;
-            _paused = false;
-        }
-
         public void Pause() { _paused = true; }
         public void UnPause() { _paused = false; }
 

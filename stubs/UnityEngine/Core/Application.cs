@@ -20,11 +20,6 @@ namespace UnityEngine
 
         public static string streamingAssetsPath { get { return _streamingAssets; } }
 
-        /// <summary>The game data folder: the one that holds StreamingAssets.</summary>
-        public static string dataPath { get { return Path.GetDirectoryName(_streamingAssets.TrimEnd('/', '\\')) ?? ""; } }
-
-        public static bool isPlaying { get { return true; } }
-
         public static void Quit()
         {
             if (Engine.QuitRequested) return;

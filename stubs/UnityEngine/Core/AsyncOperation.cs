@@ -6,7 +6,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; private set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
@@ -20,8 +19,5 @@ namespace UnityEngine
     /// <summary>Loads at once (the asset is there when asked); a coroutine yielding it resumes next frame.</summary>
     public class ResourceRequest : AsyncOperation
     {
-        internal Object _asset;
-
-        public Object asset { get { return _asset; } }
     }
 }

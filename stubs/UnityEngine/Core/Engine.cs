@@ -26,8 +26,6 @@ namespace UnityEngine
         /// <summary>Set once Application.Quit has been called.</summary>
         public static bool QuitRequested { get; internal set; }
 
-        internal const int RandomSeed = 12345;
-
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly Dictionary<string, Func<Object>> loaders = new Dictionary<string, Func<Object>>();
@@ -94,7 +92,6 @@ namespace UnityEngine
             Time.Reset();
             Application.ClearQuitting();
             PlayerPrefs.ClearCache();
-            Random.InitState(RandomSeed);
             Action handlers = OnReset;
             if (handlers != null) handlers();
         }
@@ -119,7 +116,7 @@ namespace UnityEngine
 
         public static void LoadScene(string name) { SceneManager.LoadScene(name); }
 
-        /// <summary>Input.GetKeyDown/GetKeyUp/GetKey(key) are true during the next frame only.</summary>
+        /// <summary>Input.GetKeyUp(key) is true during the next frame only.</summary>
         public static void PressKey(KeyCode key) { Input.pending.Add(key); }
 
         /// <summary>Sends OnApplicationPause(paused) to every active object (the app going to the background and back).</summary>
@@ -157,7 +154,6 @@ namespace UnityEngine
                 while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6 && Time.fixedDeltaTime > 0f)
                 {
                     fixedAccumulator -= Time.fixedDeltaTime;
-                    Time._fixedTime += Time.fixedDeltaTime;
                     Time._inFixedStep = true;
                     try
                     {
@@ -227,17 +223,6 @@ namespace UnityEngine
                 foreach (Transform child in list[i].transform.children) list.Add(child.gameObject);
             }
             return list;
-        }
-
-        internal static int RootIndex(GameObject go)
-        {
-            int index = 0;
-            foreach (GameObject o in objects)
-            {
-                if (o == go) return index;
-                if (o.transform.parent == null && o.IsLive == go.IsLive) index++;
-            }
-            return -1;
         }
 
         /// <summary>Root order follows the registry order: moves the object to its end or start.</summary>
@@ -625,11 +610,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Exists(i => i.owner == owner && (method == null || i.method == method));
         }
 
         static void RunInvokes()

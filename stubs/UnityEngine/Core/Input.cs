@@ -9,9 +9,7 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> current = new HashSet<KeyCode>();
 
         // A press from the host is a full press and release within one frame.
-        public static bool GetKeyDown(KeyCode key) { return current.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return current.Contains(key); }
-        public static bool GetKey(KeyCode key) { return current.Contains(key); }
     }
 
     public enum KeyCode

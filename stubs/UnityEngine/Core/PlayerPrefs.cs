@@ -55,8 +55,6 @@ namespace UnityEngine
             Data.strings.Remove(key);
         }
 
-        public static void DeleteAll() { _store = new Store(); }
-
         public static void Save()
         {
             if (_store == null) return;

@@ -19,7 +19,8 @@ namespace UnityEngine
 
         public static ResourceRequest LoadAsync(string path)
         {
-            ResourceRequest request = new ResourceRequest { _asset = Load(path) };
+            Load(path);
+            ResourceRequest request = new ResourceRequest();
             request.Complete();
             return request;
         }

@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return _name ?? ""; } }
         public bool isLoaded { get { return !string.IsNullOrEmpty(_name) && _name == Engine.ActiveScene; } }
-        public bool IsValid() { return !string.IsNullOrEmpty(_name); }
 
         /// <summary>The scene's root objects (not those kept by DontDestroyOnLoad), in order.</summary>
         public GameObject[] GetRootGameObjects()

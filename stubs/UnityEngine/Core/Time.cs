@@ -3,20 +3,16 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static double _time, _unscaledTime, _fixedTime;
+        internal static double _time, _unscaledTime;
         internal static float _deltaTime, _unscaledDeltaTime;
         internal static bool _inFixedStep;
         static float _timeScale = 1f;
 
-        /// <summary>Scaled seconds since the start.</summary>
-        public static float time { get { return (float)(_inFixedStep ? _fixedTime : _time); } }
-        public static float unscaledTime { get { return (float)_unscaledTime; } }
         public static float realtimeSinceStartup { get { return (float)_unscaledTime; } }
         /// <summary>Scaled seconds of this frame (the fixed step inside FixedUpdate).</summary>
         public static float deltaTime { get { return _inFixedStep ? fixedDeltaTime : _deltaTime; } }
         public static float unscaledDeltaTime { get { return _unscaledDeltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static int frameCount { get { return Engine.FrameCount; } }
 
         public static float timeScale
         {
@@ -26,7 +22,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            _time = _unscaledTime = _fixedTime = 0;
+            _time = _unscaledTime = 0;
             _deltaTime = _unscaledDeltaTime = 0f;
             _inFixedStep = false;
             _timeScale = 1f;

@@ -7,8 +7,6 @@ namespace UnityEngine
         public float radius = 0.5f;
         public float height = 2f;
 
-        public bool isGrounded { get { return true; } }
-
         internal override ColliderShape GetShape() { return Capsule(center, radius, height, 1); }
 
         /// Moves along x/z by speed * deltaTime and sets the capsule's bottom on the first solid

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
 
         /// The first live, active and enabled camera tagged MainCamera.
         public static Camera main

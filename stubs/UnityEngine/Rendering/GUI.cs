@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
     public class GUIStyleState
     {
@@ -29,8 +29,6 @@ namespace UnityEngine
 
         /// The labels drawn by OnGUI in the latest frame (the player's `show` prints them).
         public static IList<string> LastLabels { get { return labelFrame == Engine.FrameCount ? labels.AsReadOnly() : new List<string>().AsReadOnly(); } }
-
-        public static void Label(Rect position, string text) { Label(position, text, null); }
 
         public static void Label(Rect position, string text, GUIStyle style)
         {

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public class Mesh : Object
     {
-        public Mesh() { }
         public Mesh(string name) { this.name = name; }
     }
 }

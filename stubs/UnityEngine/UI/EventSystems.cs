@@ -16,7 +16,5 @@ namespace UnityEngine.EventSystems
     {
         public Vector2 position;
         public Vector2 delta;
-        public Vector2 pressPosition;
-        public bool dragging;
     }
 }

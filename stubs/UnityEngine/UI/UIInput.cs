@@ -30,9 +30,8 @@ namespace UnityEngine.EventSystems
         {
             if (go == null || !go.activeInHierarchy) return false;
             Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f);
-            PointerEventData e = new PointerEventData { position = start, pressPosition = start };
+            PointerEventData e = new PointerEventData { position = start };
             bool handled = Send<IPointerDownHandler>(go, h => h.OnPointerDown(e));
-            e.dragging = true;
             handled |= Send<IBeginDragHandler>(go, h => h.OnBeginDrag(e));
             for (int i = 0; i < steps; ++i)
             {
@@ -43,7 +42,6 @@ namespace UnityEngine.EventSystems
             }
             Engine.Frame();
             e.delta = Vector2.zero;
-            e.dragging = false;
             handled |= Send<IEndDragHandler>(go, h => h.OnEndDrag(e));
             return handled;
         }

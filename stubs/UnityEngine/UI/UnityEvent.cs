@@ -56,7 +56,6 @@ namespace UnityEngine.Events
         [NonSerialized] List<UnityAction> calls;
 
         public void AddListener(UnityAction call) { (calls ?? (calls = new List<UnityAction>())).Add(call); }
-        public void RemoveListener(UnityAction call) { if (calls != null) calls.Remove(call); }
         public void RemoveAllListeners() { calls = null; }
 
         public void Invoke()
@@ -73,8 +72,6 @@ namespace UnityEngine.Events
         [NonSerialized] List<UnityAction<T0>> calls;
 
         public void AddListener(UnityAction<T0> call) { (calls ?? (calls = new List<UnityAction<T0>>())).Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { if (calls != null) calls.Remove(call); }
-        public void RemoveAllListeners() { calls = null; }
 
         public void Invoke(T0 arg0)
         {
