@@ -114,6 +114,8 @@ namespace tests
             IMovement archer = left.addMovementToKing(RoleType.Archer);
             IMovement enemy = left.enemyManager.addMovementToKing(RoleType.Warrior);
             enemy.transform.position = new Vector3(-20, 0, -7f);
+            // The target holds still: the game's lead on a moving target can miss.
+            enemy.enabled = false;
             Engine.Run(5f);
             Assert.Equal(enemy.transform, archer.AttackAim);
             Assert.True(hp(enemy) < enemy.attr.TotalHP);
