@@ -23,11 +23,6 @@ namespace player
         public const float LaneZ = -7.75f;
 
         /// <summary>
-        /// The sounds the units play.
-        /// </summary>
-        public static readonly string[] Sounds = { "musics/effect_miner_attack", "musics/effect_giant_walk", "musics/effect_giant_attack" };
-
-        /// <summary>
         /// The x of the lines AIManager reads: home (spawn, garrison), spike (gold drop-off, the
         /// castle archers' line), idle (the defending army) and alarm (an enemy past it is attacked).
         /// </summary>
@@ -37,11 +32,6 @@ namespace player
         public static void Register()
         {
             Units.Register();
-            foreach (string sound in Sounds)
-            {
-                string name = sound;
-                Engine.RegisterResource(name, () => new AudioClip(name));
-            }
             Engine.RegisterResource(ArrowPath, arrow);
             Engine.RegisterResource(GoldEffectPath, () =>
             {
@@ -156,9 +146,8 @@ namespace player
         /// </summary>
         static void canvas(AIManager king)
         {
-            GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+            GameObject canvas = Build.UiRoot("Canvas", typeof(Canvas));
             canvas.tag = "GameMainUI";
-            canvas.AddComponent<Canvas>();
 
             GameObject drag = Build.Img(canvas, "panel_drag").gameObject;
             drag.AddComponent<LineRenderer>();

@@ -1,4 +1,3 @@
-using System;
 using guid;
 using stick.ui;
 using UnityEngine;
@@ -19,7 +18,7 @@ namespace player
 
         public static void Register()
         {
-            Engine.RegisterResource(LockPath, () => uiRoot("map_lock", typeof(Image)));
+            Engine.RegisterResource(LockPath, () => Build.UiRoot("map_lock", typeof(Image)));
             Engine.RegisterResource(BtnItemPath, btnItem);
             Engine.RegisterResource(OptionItemPath, optionItem);
             Engine.RegisterResource("Prefabs/panel_guid", panelGuid);
@@ -39,16 +38,6 @@ namespace player
         }
 
         /// <summary>
-        /// A UI root object (a canvas or a prefab's root) with the given components.
-        /// </summary>
-        private static GameObject uiRoot(string name, params Type[] components)
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            foreach (Type type in components) go.AddComponent(type);
-            return go;
-        }
-
-        /// <summary>
         /// GameMap: GameMapUI on the main camera, the map canvas and the hidden upgrade canvas.
         /// </summary>
         private static void gameMap()
@@ -65,7 +54,7 @@ namespace player
         /// </summary>
         private static GameObject map()
         {
-            GameObject map = uiRoot("ui_map", typeof(Canvas), typeof(UI_Map));
+            GameObject map = Build.UiRoot("ui_map", typeof(Canvas), typeof(UI_Map));
             for (int i = 0; i < 10; i++)
             {
                 Build.Btn(map, "layer_aim/btn_" + i).transform.localPosition = new Vector3(-450 + 100 * i, i % 2 == 0 ? -60 : 60, 0);
@@ -87,7 +76,7 @@ namespace player
         /// </summary>
         private static GameObject upgrade()
         {
-            GameObject go = Build.Hidden(uiRoot("ui_upgrade", typeof(Canvas)));
+            GameObject go = Build.Hidden(Build.UiRoot("ui_upgrade", typeof(Canvas)));
             UpgradeUI ui = go.AddComponent<UpgradeUI>();
             ui.upgrade_point = Build.Txt(go, "img_point/text");
             ui.panel_btn = (RectTransform)Build.Node(go, "panel_btn").transform;
@@ -109,7 +98,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object btnItem()
         {
-            GameObject item = uiRoot("upgrade_btn_item", typeof(Image), typeof(Button), typeof(UpgradeBtnItem));
+            GameObject item = Build.UiRoot("upgrade_btn_item", typeof(Image), typeof(Button), typeof(UpgradeBtnItem));
             for (int i = 0; i < 9; i++) Build.Img(item, "flag" + i);
             for (int i = 0; i < 3; i++)
             {
@@ -125,7 +114,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object optionItem()
         {
-            GameObject row = uiRoot("upgrade_option_item");
+            GameObject row = Build.UiRoot("upgrade_option_item");
             Build.Size(row, 600, 100);
             UpgradeOptionItem item = row.AddComponent<UpgradeOptionItem>();
             item.text_name = Build.Txt(row, "text_name");
@@ -141,7 +130,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object panelGuid()
         {
-            GameObject panel = uiRoot("panel_guid", typeof(Image), typeof(GuidComponent));
+            GameObject panel = Build.UiRoot("panel_guid", typeof(Image), typeof(GuidComponent));
             Build.Img(panel, "img_finger");
             Build.Txt(panel, "text_prompt");
             Build.Btn(panel, "btn_skip");

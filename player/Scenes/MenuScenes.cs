@@ -1,4 +1,3 @@
-using System;
 using stick.ui;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,16 +32,6 @@ namespace player
         }
 
         /// <summary>
-        /// A UI root object (a canvas or a prefab's root) with the given components.
-        /// </summary>
-        private static GameObject uiRoot(string name, params Type[] components)
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            foreach (Type type in components) go.AddComponent(type);
-            return go;
-        }
-
-        /// <summary>
         /// Three logo images named prefix0..2; the game id picks the one shown.
         /// </summary>
         private static GameObject[] logos(GameObject parent, string prefix)
@@ -58,7 +47,7 @@ namespace player
         private static void loading()
         {
             Scenes.Common(new Vector3(0, 0, -10));
-            GameObject canvas = uiRoot("Canvas", typeof(Canvas));
+            GameObject canvas = Build.UiRoot("Canvas", typeof(Canvas));
             Build.Img(canvas, "img_bg");
             Build.Set(canvas.AddComponent<LoadingUI>(), "logo", logos(canvas, "logo_"));
         }
@@ -70,7 +59,7 @@ namespace player
         private static void mainScene()
         {
             Scenes.Common(new Vector3(0, 0, -10));
-            GameObject canvas = uiRoot("Canvas", typeof(Canvas));
+            GameObject canvas = Build.UiRoot("Canvas", typeof(Canvas));
             GameMainUI ui = canvas.AddComponent<GameMainUI>();
 
             GameObject main = Build.Node(canvas, "panel_main");
@@ -153,7 +142,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object itemGame()
         {
-            GameObject item = uiRoot("item_game", typeof(Image), typeof(Button));
+            GameObject item = Build.UiRoot("item_game", typeof(Image), typeof(Button));
             for (int i = 0; i < 4; i++) Build.Img(item, "panel_flag/flag_" + i);
             Build.Btn(item, "panel_delete/btn_delete");
             Build.Hidden(Build.Btn(item, "panel_delete/btn_ok").gameObject);
@@ -171,7 +160,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object shop()
         {
-            GameObject shop = uiRoot("ui_shop", typeof(Image));
+            GameObject shop = Build.UiRoot("ui_shop", typeof(Image));
             Build.Txt(shop, "top/img_diamond/text");
             Animator animator = Build.Add<Animator>(shop, "top/img_diamond");
             animator.AddState("normal", 0f);
@@ -200,7 +189,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object dialogNormal()
         {
-            GameObject dialog = uiRoot("dialog_normal", typeof(Image));
+            GameObject dialog = Build.UiRoot("dialog_normal", typeof(Image));
             Build.Txt(dialog, "img_bg/text_prompt");
             Build.Txt(dialog, "img_bg/btn_ok/Text");
             Build.Btn(dialog, "img_bg/btn_ok").transform.localPosition = new Vector3(-120, -100, 0);
@@ -215,7 +204,7 @@ namespace player
         /// </summary>
         private static UnityEngine.Object panelLottery()
         {
-            GameObject panel = uiRoot("panel_lottery", typeof(Image));
+            GameObject panel = Build.UiRoot("panel_lottery", typeof(Image));
             LotteryUI ui = panel.AddComponent<LotteryUI>();
             Build.Set(ui, "circles", new[] { Build.Img(panel, "img_bg/circle_0").transform, Build.Img(panel, "img_bg/circle_1").transform });
             Build.Set(ui, "btnReturn", Build.Btn(panel, "img_bg/btn_return"));

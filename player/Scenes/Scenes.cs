@@ -18,6 +18,7 @@ namespace player
         public static readonly string[] Sounds =
         {
             "musics/effect_btn_click", "musics/effect_buy_success", "musics/effect_map_click", "musics/effect_miner_put",
+            "musics/effect_miner_attack", "musics/effect_giant_walk", "musics/effect_giant_attack",
         };
 
         public static void RegisterAll()
@@ -53,9 +54,11 @@ namespace player
         {
             GameObject audio = new GameObject("AudioManager");
             audio.AddComponent<AudioSource>();
-            Build.Set(audio.AddComponent<AudioManager>(), "bg_music", new AudioClip("bg_music"));
-            Build.Set(audio.GetComponent<AudioManager>(), "bg_music_shop", new AudioClip("bg_music_shop"));
-            Build.Set(audio.GetComponent<AudioManager>(), "bg_music_game", new AudioClip("bg_music_game"));
+            AudioManager manager = audio.AddComponent<AudioManager>();
+            foreach (string music in new[] { "bg_music", "bg_music_shop", "bg_music_game" })
+            {
+                Build.Set(manager, music, new AudioClip(music));
+            }
 
             GameObject ui = Build.Root("uiAudio", "uiAudio");
             ui.AddComponent<AudioSource>();
