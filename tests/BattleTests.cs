@@ -291,6 +291,42 @@ namespace tests
         }
 
         [Fact]
+        public void UpgradedSkillsReachTheTrainedUnits()
+        {
+            startBattle();
+            Click(UI + "panel_train/btn_1");
+            Engine.Run(2.1f);
+            AIAttribute plain = units(king(), RoleType.Swordsman)[0].attr;
+            Assert.Equal((100, 10, 15f), (plain.TotalHP, plain.Armor, plain.Damage));
+
+            // Skill 20 (HP +20, armour +5) at level 2; skill 21 stays at 0.
+            Assert.Equal(1, server.upgradeSkill(_progress, 20));
+            server.upgradeSkill(_progress, 20);
+            SceneManager.LoadScene(SceneManager.GetActiveScene().name);
+            Engine.Frame();
+            Click(UI + "panel_train/btn_1");
+            Engine.Run(2.1f);
+            IMovement sword = units(king(), RoleType.Swordsman)[0];
+            Assert.Equal((140, 20, 15f), (sword.attr.TotalHP, sword.attr.Armor, sword.attr.Damage));
+            Assert.Equal(140f, hp(sword));
+        }
+
+        [Fact]
+        public void WizardKeepsItsSonsUpToTheLimit()
+        {
+            AIManager left = startBattle();
+            left.enemyManager.enabled = false;
+            IMovement wizard = left.addMovementToKing(RoleType.Wizard, true);
+            Assert.Equal(4, wizard.attr.SonLimit);
+            Engine.Run(15f);
+            Assert.Equal(4, left.getTypeMovementCount(RoleType.Wizard_son));
+            units(left, RoleType.Wizard_son)[0].GetComponent<CouldAttack>().beAttack(1000, 0, null);
+            Assert.Equal(3, left.getTypeMovementCount(RoleType.Wizard_son));
+            Engine.Run(5f);
+            Assert.Equal(4, left.getTypeMovementCount(RoleType.Wizard_son));
+        }
+
+        [Fact]
         public void BuffsAndStunsEndAfterTheirTime()
         {
             AIManager left = startBattle();

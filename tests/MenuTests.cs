@@ -230,7 +230,7 @@ namespace tests
         }
 
         [Fact]
-        public void Help_OpensTabsMoveTheArrowAndDisableTheChosenOneAndCloses()
+        public void Help_OpensTabsMoveTheArrowAndDisableTheChosenOneAndReopenAtTheFirst()
         {
             StartToMainMenu();
             Click(Main + "panel_sub_menu/btn_0");
@@ -244,6 +244,8 @@ namespace tests
             }
             close("Canvas/dialog_help/img_bg/btn_close");
             Assert.False(Find("Canvas/dialog_help").activeSelf);
+            Click(Main + "panel_sub_menu/btn_0");
+            for (int j = 0; j < 7; j++) Assert.Equal(j != 0, interactable(bottom + "btn_" + j));
         }
 
         [Fact]

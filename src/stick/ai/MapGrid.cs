@@ -5,7 +5,7 @@ using dsa;
 namespace stick.ai
 {
     /// <summary>
-    /// Grid over the battlefield (tag MapGrid), centred on this object: xCount cells of CellWidth
+    /// Grid over the battlefield (tag MapGrid), centred on this object: 100 cells of CellWidth
     /// along x, yCount rows of LaneWidth along z. Rows 1 to 4 are the four lanes (row r at
     /// z = centre + (r - 2.5) * LaneWidth), rows 0 and 5 the margins beyond them; positions outside
     /// fall into the border cells. The scene puts this object at (0, 0, -7.75), the middle of the
@@ -24,7 +24,6 @@ namespace stick.ai
         private const int _XCount = 100;
         private const int _YCount = 6;
 
-        public int xCount { get { return _XCount; } }
         public int yCount { get { return _YCount; } }
         public Node[,] grid { get; private set; }
         /// <summary>

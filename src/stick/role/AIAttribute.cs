@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using UnityEngine;
 using stick.dao;
 
 namespace stick.role
 {
     /// <summary>
     /// Working attributes of a unit or castle: the role's base values, plus each upgrade's values
-    /// times its level, then scaled by the active buffs and debuffs.
+    /// times its level, then scaled by the active buffs.
     /// </summary>
     public class AIAttribute
     {
@@ -30,11 +29,6 @@ namespace stick.role
         public int SonLimit { get; private set; }
         public int Armor { get; private set; }
         public int Block { get; private set; }
-        /// <summary>
-        /// Factor on every blow taken: AdditionalHarm debuffs add to it, DamageReduction buffs take
-        /// from it.
-        /// </summary>
-        public float HarmScale { get; private set; }
 
         public void updateAttribute(List<Buff> buffs, List<Debuff> debuffs)
         {
@@ -48,7 +42,6 @@ namespace stick.role
             SonLimit = baseInfo.sonLimit;
             Armor = baseInfo.armor;
             Block = baseInfo.block;
-            HarmScale = 1f;
             foreach (upgrade_bind bind in upgrades)
             {
                 upgrade_info info = bind.info;
@@ -69,29 +62,13 @@ namespace stick.role
                     {
                         // A miner digs and walks faster.
                         case BuffType.Miner: Damage *= 1 + buff.value; MoveSpeed *= 1 + buff.value; break;
-                        case BuffType.SpeedAdd: MoveSpeed *= 1 + buff.value; break;
                         case BuffType.AttackRate: AttackRate /= 1 + buff.value; break;
                         case BuffType.Damage: Damage *= 1 + buff.value; break;
-                        case BuffType.DamageReduction: HarmScale -= buff.value; break;
                         // LifeSteal changes no attribute.
                         default: break;
                     }
                 }
             }
-            if (null != debuffs)
-            {
-                foreach (Debuff debuff in debuffs)
-                {
-                    switch (debuff.debuffType)
-                    {
-                        case DebuffType.Slow: MoveSpeed *= Mathf.Max(0f, 1 - debuff.value); break;
-                        case DebuffType.AdditionalHarm: HarmScale += debuff.value; break;
-                        // Stun (control) and Dot (damage over time) are applied by BuffComponent.
-                        default: break;
-                    }
-                }
-            }
-            HarmScale = Mathf.Max(0f, HarmScale);
         }
     }
 }

@@ -1,13 +1,11 @@
 using UnityEngine;
 using stick.ai;
-using stick.dao;
 
 namespace stick.role
 {
     /// <summary>
     /// One buff or debuff on a unit or castle. It asks its owner to rebuild attributes when it starts
-    /// and when its duration has run out (it then disables itself and the owner removes it). A Dot
-    /// debuff takes its value in HP each second meanwhile.
+    /// and when its duration has run out (it then disables itself and the owner removes it).
     /// </summary>
     public class BuffComponent : MonoBehaviour
     {
@@ -39,11 +37,6 @@ namespace stick.role
 
         void Update()
         {
-            float dt = Mathf.Min(Time.deltaTime, _remain);
-            if (buffType == BufferType.Debuff && debuffInfo.debuffType == DebuffType.Dot && dt > 0)
-            {
-                GetComponent<CouldAttack>().addHP(-debuffInfo.value * dt);
-            }
             _remain -= Time.deltaTime;
             if (_remain <= 0)
             {

@@ -5,8 +5,7 @@ namespace stick.role
 {
     /// <summary>
     /// A harmful effect a hit carries. serial_number is the unit that made it; a stun knocks the
-    /// target back from centerPos by radius. value: Slow, the fraction of speed lost; Dot, the damage
-    /// per second; AdditionalHarm, the extra fraction of every blow taken. duration is in seconds.
+    /// target back from centerPos by radius. duration is in seconds.
     /// </summary>
     public class Debuff
     {

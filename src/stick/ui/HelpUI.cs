@@ -81,7 +81,7 @@ namespace stick.ui
         {
             // Resets to the first entry on hide so the screen reopens in its initial state.
             this._arrow.anchoredPosition = new Vector2(this.buttons[0].GetComponent<RectTransform>().anchoredPosition.x, this._arrow.anchoredPosition.y);
-            this.buttons[0].interactable = false;
+            for (int i = 0; i < this.buttons.Length; i++) this.buttons[i].interactable = i != 0;
         }
     }
 }

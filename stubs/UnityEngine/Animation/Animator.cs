@@ -35,7 +35,6 @@ namespace UnityEngine
             public int version;
         }
 
-        public float speed = 1f;
         public List<StateEntry> states = new List<StateEntry>();
         /// Weight per layer (default 1; layer 0 is always 1); a layer's events fire only while its weight is above 0.
         public List<float> layerWeights = new List<float>();
@@ -151,7 +150,7 @@ namespace UnityEngine
 
         void Update()
         {
-            float dt = Time.deltaTime * speed;
+            float dt = Time.deltaTime;
             HashSet<int> ids = new HashSet<int>();
             foreach (StateEntry s in states) ids.Add(s.layer);
             foreach (int id in ids)

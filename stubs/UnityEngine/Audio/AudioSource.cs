@@ -5,13 +5,12 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public bool loop;
 
         [System.NonSerialized] bool _playing;
         [System.NonSerialized] bool _paused;
         [System.NonSerialized] float _time;
 
-        /// True while a clip plays and is not paused; a clip without loop ends after its length.
+        /// True while a clip plays and is not paused; a clip ends after its length.
         public bool isPlaying { get { return _playing && !_paused; } }
 
         public void Play()
@@ -26,7 +25,7 @@ namespace UnityEngine
 
         void Update()
         {
-            if (!isPlaying || loop) return;
+            if (!isPlaying) return;
             _time += Time.unscaledDeltaTime;
             if (clip == null || _time >= clip.length) _playing = false;
         }
