@@ -7,8 +7,8 @@ namespace stick.role
 {
     /// <summary>
     /// Health of a unit or castle. A blow is cut by the owner's armour (a share: 100 / (100 + armor))
-    /// and block (flat) and is at least 1; the hit's debuffs then land. At
-    /// zero health a unit leaves its king and plays "die", a castle ends the game.
+    /// and block (flat) and is at least 1; the hit's debuffs then land. At zero health a unit leaves
+    /// its king and plays "die", a castle ends the game.
     /// </summary>
     public class CouldAttack : MonoBehaviour
     {
@@ -66,7 +66,7 @@ namespace stick.role
         {
             if (_dead) return;
             AIAttribute attr = ownerAttr();
-            float harm = (a_Damage * 100f / (100f + attr.Armor) - attr.Block);
+            float harm = a_Damage * 100f / (100f + attr.Armor) - attr.Block;
             addHP(-Mathf.Max(1f, harm));
             if (_dead || null == a_Debuffs) return;
 
