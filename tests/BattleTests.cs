@@ -288,6 +288,10 @@ namespace tests
             right.GetComponent<CouldAttack>().beAttack(800, 0, null);
             Engine.Run(0.2f);
             Assert.Equal(2, right.getTypeMovementCount(RoleType.Swordsman));
+            // Past the plan's end its last stage is built too: an archer.
+            right.Gold += 150;
+            Engine.Run(4f);
+            Assert.Equal(1, right.getTypeMovementCount(RoleType.Archer));
         }
 
         [Fact]

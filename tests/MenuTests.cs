@@ -314,17 +314,23 @@ namespace tests
         }
 
         [Fact]
-        public void Lottery_TheVideoSpinAsksTheHostAndNotCompletedGrantsNothing()
+        public void Lottery_TheVideoSpinAsksTheHostDuringTheCooldownAndACompletedOneUnlocksASpin()
         {
             StartToMainMenu();
+            PlayerPrefs.SetString(LotteryUI.key_Lottery, JsonUtility.ToJson(new LotteryInfo { ticks = DateTime.UtcNow.Ticks }));
             Click(Main + "btn_lottery");
             Assert.Contains("[host] rewarded video", output(() => Click(Wheel + "btn_reward")));
             Assert.Equal(0, JsonUtility.FromJson<LotteryInfo>(PlayerPrefs.GetString(LotteryUI.key_Lottery)).enc_Times);
             Assert.True(Find(Wheel + "btn_reward").activeSelf);
+            Assert.False(interactable(Wheel + "btn_lottery"));
             AndroidHost.VideoAnswer = "completed";
             Click(Wheel + "btn_reward");
             Assert.Equal(1, JsonUtility.FromJson<LotteryInfo>(PlayerPrefs.GetString(LotteryUI.key_Lottery)).enc_Times);
             Assert.False(Find(Wheel + "btn_reward").activeSelf);
+            Click(Wheel + "btn_lottery");
+            Engine.Run(12f);
+            Assert.False(interactable(Wheel + "btn_lottery"));
+            Assert.True(Find(Wheel + "btn_reward").activeSelf);
         }
 
         [Fact]
@@ -399,13 +405,13 @@ namespace tests
             Assert.Equal(ready, Find(Main + "btn_lottery/red_circle").activeSelf);
             Click(Main + "btn_lottery");
             Assert.Equal(ready, interactable(Wheel + "btn_lottery"));
-            Assert.Equal(ready, Find(Wheel + "btn_reward").activeSelf);
+            Assert.Equal(!ready, Find(Wheel + "btn_reward").activeSelf);
         }
 
         [Theory]
         [InlineData(0, new float[0])]
         [InlineData(1, new[] { -360f, 360f })]
-        [InlineData(2, new[] { -360f, 360f, 1080f })]
+        [InlineData(2, new[] { -512f, 0f, 512f })]
         [InlineData(3, new[] { -512f, 0f, 512f })]
         public void ProgressSlots_LayoutForZeroToThreeSaves(int saves, float[] xs)
         {

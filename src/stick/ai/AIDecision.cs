@@ -203,11 +203,11 @@ namespace stick.ai
             {
                 mineManager.setKingStatus(Instruction.Attack);
                 currStage++;
-                // The last stage repeats once the plan runs out, so later waves reuse its
-                // composition.
-                if (currStage >= strategyInfo.Length)
+                // Once the plan runs out, every stage, the last one included, stays in the check,
+                // so later waves rebuild the whole plan.
+                if (currStage > strategyInfo.Length)
                 {
-                    currStage = strategyInfo.Length - 1;
+                    currStage = strategyInfo.Length;
                 }
             }
 

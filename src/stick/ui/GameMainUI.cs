@@ -390,10 +390,9 @@ namespace stick.ui
 				// 3 slots.
 				int item_count		= progress_count == 3 ? 3 : progress_count + 1;
 				// The value is used as the horizontal start of the row, and y_next is the step
-				// between slots. With 3 saves the slots sit at -512, 0 and 512. With 1 save they
-				// sit at -360 and 360.
-				var y				= progress_count == 3 ? -512 : -360;
-				var y_next			= progress_count == 3 ? 512 : 720;
+				// between slots. Three slots sit at -512, 0 and 512; two sit at -360 and 360.
+				var y				= item_count == 3 ? -512 : -360;
+				var y_next			= item_count == 3 ? 512 : 720;
 
 
 				for(int i = 0; i < item_count; ++i)

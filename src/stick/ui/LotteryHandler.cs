@@ -40,17 +40,17 @@ namespace stick.ui
         }
 
         /// <summary>
-        /// A spin is ready when no record is stored or the stored spin is older than the cooldown,
-        /// the same test LotteryUI makes for its spin button.
+        /// A spin is ready when no record is stored, the stored spin is older than the cooldown or
+        /// a watched video has unlocked one, the same test LotteryUI makes for its spin button.
         /// </summary>
         public void updateVisible()
         {
             string lotteryInfo = PlayerPrefs.GetString(LotteryUI.key_Lottery, string.Empty);
-            long ticks = 0;
+            LotteryInfo info = new LotteryInfo();
             if (lotteryInfo.Length > 0)
-                ticks = JsonUtility.FromJson<LotteryInfo>(lotteryInfo).ticks;
+                info = JsonUtility.FromJson<LotteryInfo>(lotteryInfo);
 
-            this._red_circle.SetActive(DateTime.UtcNow.Ticks - ticks > LotteryUI._CdTicks);
+            this._red_circle.SetActive(DateTime.UtcNow.Ticks - info.ticks > LotteryUI._CdTicks || info.enc_Times > 0);
         }
     }
 }

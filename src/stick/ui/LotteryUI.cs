@@ -135,11 +135,12 @@ namespace stick.ui {
 			// DateTime ticks are 100 ns each, so _CdTicks of 1,800,000,000 is 180 seconds. A
 			// record with ticks 0, from the first run, always passes this check.
 			bool hasTimeDt = currTicks - info.ticks > _CdTicks;
-			btnLottery.interactable = hasTimeDt;
+			// A watched video (enc_Times 1) unlocks one spin during the cooldown.
+			btnLottery.interactable = hasTimeDt || info.enc_Times > 0;
 
-			// The reward spin is offered only while the wheel is itself off cooldown and no ad
-			// reward has been claimed in the current record.
-			bool hasEnc = hasEncourage() && info.enc_Times == 0 && hasTimeDt;
+			// The reward spin is offered only while the wheel is on cooldown and no ad reward
+			// is waiting in the current record.
+			bool hasEnc = hasEncourage() && info.enc_Times == 0 && !hasTimeDt;
 			btnRewardLottery.gameObject.SetActive(hasEnc);
 
 			if (!a_NeedUpdateCircle) {
@@ -314,8 +315,8 @@ namespace stick.ui {
 				}
 
 				info.use_Times = 0;
-				// Setting enc_Times to 1 hides the reward button. The ticks are not reset, so the
-				// spin button follows the stored cooldown.
+				// Setting enc_Times to 1 hides the reward button and unlocks the spin button; the
+				// ticks are not reset, so the cooldown goes on after that spin.
 				info.enc_Times = 1;
 				PlayerPrefs.SetString(key_Lottery, JsonUtility.ToJson(info));
 				break;
