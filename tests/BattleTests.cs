@@ -4,6 +4,7 @@ using stick;
 using stick.ai;
 using stick.dao;
 using stick.role;
+using stick.tool;
 using stick.weapon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -263,6 +264,38 @@ namespace tests
             float idle = left.lineInfo.idle_l;
             Assert.Equal(4, swords.Count(m => Mathf.Abs(m.transform.position.x - idle) < 0.1f));
             Assert.Equal(1, swords.Count(m => Mathf.Abs(m.transform.position.x - (idle - 0.8f)) < 0.1f));
+        }
+
+        [Fact]
+        public void AFarSlotMoreThan45DegreesOffTheXAxisIsReachedAlongADiagonal()
+        {
+            AIManager left = startBattle();
+            foreach (RoleType type in new[] { RoleType.Swordsman, RoleType.Archer, RoleType.Warrior, RoleType.Wizard, RoleType.Giant, RoleType.Kite })
+            {
+                IMovement unit = left.addMovementToKing(type);
+                unit.CurrInstruction = IMovement.EMovementInstruction.MoveTo;
+                Vector3 from = unit.transform.position;
+                unit.notifyComputePatrol(from + new Vector3(2, 0, 6));
+                Assert.True((unit.patrolPoints[0] - (from + new Vector3(6, 0, 6))).magnitude < 0.01f, type + " " + unit.patrolPoints[0]);
+            }
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void MinerClaimsFollowTheirMinesWhenMinesAreDugOut(int dugOut)
+        {
+            AIManager left = startBattle();
+            for (int i = 0; i < 3; i++) left.addMovementToKing(RoleType.Miner);
+            Click(UI + "panel_order/btn_1");
+            Engine.Run(1f);
+            GoldMine[] mines = GameObject.FindGameObjectsWithTag("GoldMine").Select(g => g.GetComponent<GoldMine>()).ToArray();
+            // The fuller mine goes first, so the other one moves up in the list.
+            foreach (GoldMine mine in mines.Where(m => m.transform.position.x < 0).OrderByDescending(m => m.lookCount).Take(dugOut)) mine.totalGold = 0;
+            Engine.Run(0.5f);
+            // Every claim is released once when the miners die.
+            foreach (IMovement miner in units(left, RoleType.Miner)) miner.GetComponent<CouldAttack>().beAttack(1000, 0, null);
+            Assert.All(mines, m => Assert.True(m.lookCount >= 0, m.name + " " + m.lookCount));
         }
 
         [Fact]

@@ -240,7 +240,7 @@ namespace stick.ai
       offset.z = 0.2683282f;
       if (Physics.Raycast(transform.position + offset, Vector3.down, out floorHit, 10, floorLayerMask))
         _flyHeight.Add(floorHit.distance);
-      offset.x = -0.3f;
+      offset.x = 0.3f;
       offset.z = -0.2683282f;
       if (Physics.Raycast(transform.position + offset, Vector3.down, out floorHit, 10, floorLayerMask))
         _flyHeight.Add(floorHit.distance);
@@ -273,9 +273,9 @@ namespace stick.ai
         case EKiteStatus.PatrolAttack:
           patrolPoints.Clear();
           Vector3 tmp_dir = Vector3.left;
-          // Dot with Vector3.left is the signed x distance; under about 0.707 along x a 45° point
-          // is substituted.
-          float cos_theta = Vector3.Dot(tmp_dir, a_DestinationPos - transform.position);
+          // Dot with Vector3.left is the cosine to the x axis; more than 45° off it (under about
+          // 0.707) a 45° point is substituted.
+          float cos_theta = Vector3.Dot(tmp_dir, (a_DestinationPos - transform.position).normalized);
           if (Mathf.Abs(cos_theta) < 0.70710677f)
           {
             // 要补上一段:使终点按照合理的方向移动

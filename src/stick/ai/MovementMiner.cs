@@ -118,17 +118,20 @@ namespace stick.ai
         protected override void FSMFixedUpdate()
         {
             _deltaMineUpdate += Time.fixedDeltaTime;
+            GoldMine claimed = currAimIndex >= 0 && currAimIndex < currAimGold.Count ? currAimGold[currAimIndex] : null;
             if (_deltaMineUpdate >= _IntervalMineUpdate)
             {
                 _deltaMineUpdate = 0;
-                // lookCount on a removed mine is never decremented, so indices held into the old
-                // list may now point at another mine.
+                // lookCount on a removed mine is never decremented; the mine is gone.
                 mineGold.RemoveAll(isExhausted);
                 enemyGold.RemoveAll(isExhausted);
             }
 
             // Own mines first; falls back to enemy mines, which may also be empty.
             currAimGold = mineGold.Count > 0 ? mineGold : enemyGold;
+            // The held index follows the claimed mine; a claim on a mine no longer in the list
+            // is dropped, so the miner claims anew.
+            if (claimed != null) currAimIndex = currAimGold.IndexOf(claimed);
 
             var totalMinerCount = _king.getTypeMovementCount(RoleType.Miner);
             // Ceiling division, with an empty list counted as one mine. Example: 7 miners and 3
@@ -227,8 +230,8 @@ namespace stick.ai
             Vector3 targetPoint = _king.transform.position + new Vector3(4f * Mathf.Cos(theta), 0, 4f * Mathf.Sin(theta));
 
             Vector3 dir = targetPoint - transform.position;
-            Vector3 nor = dir.normalized;
             dir.y = 0;
+            Vector3 nor = dir.normalized;
             // Stops once within 4 units (16 squared) of the idle spot.
             if (dir.sqrMagnitude < 16)
             {

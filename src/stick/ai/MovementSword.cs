@@ -275,14 +275,14 @@ namespace stick.ai
 
         /// <summary>
         /// A destination within 45° of the z axis becomes a 45° diagonal with |x| equal to |z|.
-        /// Example: a z offset of 3 toward +x gives (+3, 0, 3). Dot uses the raw offset, not a
-        /// normalized one, so this branch fires only when the x offset is under about 0.707.
+        /// Example: a z offset of 3 toward +x gives (+3, 0, 3). Dot uses the normalized offset, so
+        /// the test depends on the direction alone.
         /// </summary>
         public override void notifyComputePatrol(Vector3 a_DestinationPos)
         {
             patrolPoints.Clear();
             var defaultDir = Vector3.left;
-            var angle = Vector3.Dot(defaultDir, a_DestinationPos - transform.position);
+            var angle = Vector3.Dot(defaultDir, (a_DestinationPos - transform.position).normalized);
             if(Mathf.Abs(angle) < 0.707106781f) //45度
             {
                 float ez = a_DestinationPos.z - transform.position.z;

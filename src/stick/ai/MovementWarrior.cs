@@ -221,7 +221,7 @@ namespace stick.ai
         {
             patrolPoints.Clear();
             var defaultDir = Vector3.left;
-            var angle = Vector3.Dot(defaultDir, a_DestinationPos - transform.position);
+            var angle = Vector3.Dot(defaultDir, (a_DestinationPos - transform.position).normalized);
             if (Mathf.Abs(angle) < 0.707106781f) //45度
             {
                 float ez = a_DestinationPos.z - transform.position.z;

@@ -158,9 +158,9 @@ namespace stick.ai
         public override void notifyComputePatrol(Vector3 a_DestinationPos)
         {
             patrolPoints.Clear();
-            // Dot with Vector3.left is the signed x distance: a destination less than about 0.707
-            // away along x gets a 45° point instead, as for the other movements.
-            float cos_theta = Vector3.Dot(Vector3.left, a_DestinationPos - transform.position);
+            // Dot with Vector3.left is the cosine to the x axis: a destination more than 45° off
+            // it gets a 45° point instead, as for the other movements.
+            float cos_theta = Vector3.Dot(Vector3.left, (a_DestinationPos - transform.position).normalized);
             if (Mathf.Abs(cos_theta) < 0.70710677f)
             {
                 float new_z = a_DestinationPos.z - transform.position.z;
