@@ -21,8 +21,7 @@ namespace stick.dao
         /// <param name="db_path">文件路径，如果文件不存则自动创建文件</param>
         public SQLOperator(string db_path)
         {
-            // A failed open is only logged; db_connection can then be null or closed and later
-            // commands fail.
+            // A failed open is logged and thrown on to the caller.
             try
             {
                 db_connection = new SqliteConnection(db_path);
@@ -31,13 +30,14 @@ namespace stick.dao
             catch (System.Exception e)
             {
                 Debug.LogError("Connect to database error!" + e.ToString());
+                throw;
             }
         }
 
         public void closeDB()
         {
-            // Disposal only happens while the connection is open.
-            if (db_connection != null && db_connection.State == ConnectionState.Open)
+            // The connection is closed and disposed whatever its state.
+            if (db_connection != null)
             {
                 db_connection.Close();
                 db_connection.Dispose();
@@ -105,11 +105,12 @@ namespace stick.dao
             catch (System.InvalidOperationException e)
             {
                 Utils.Log("The Transaction has allready been committed or rolled back: " + e.ToString());
+                throw;
             }
             catch (System.Exception e)
             {
-                // Any other failure rolls back the whole batch; the error is logged, not rethrown,
-                // so callers cannot tell it failed.
+                // Any other failure rolls back the whole batch; the error is logged and thrown on,
+                // so callers can tell it failed.
                 try
                 {
                     dbtran.Rollback(); //回滚
@@ -119,6 +120,7 @@ namespace stick.dao
                     Utils.Log("An error occured while trying to rollback transaction..." + e2.ToString());
                 }
                 Utils.Log("An error occured while trying to commit the transaction... execute roll back " + e.ToString());
+                throw;
             }
             finally
             {

@@ -28,14 +28,14 @@ namespace stick.dao
         }
 
         /// <summary>
-        /// Closes only the game database; the user database connection is left to the SQLOperator
-        /// finalizer.
+        /// Closes both databases.
         /// </summary>
         public static void destoryInstance()
         {
             if (_instance != null)
             {
                 _instance._gameDB.closeDB();
+                _instance._userDB.closeDB();
                 _instance = null;
             }
         }
@@ -406,8 +406,8 @@ namespace stick.dao
             // partial relation rows.
             _userDB.executeMultiSQL(sqlList);
             string sql = string.Format("select id, difficult, time, upgradePoint, currLevel, is_unlimited, zombies from game_progress where id=={0};", allocId);
-            // Reloads the row instead of building it locally; if the transaction rolled back,
-            // nothing is cached but the id is still returned.
+            // Reloads the row instead of building it locally; a rolled-back transaction has thrown
+            // before this.
             IDataReader reader = _userDB.executeQuerySQL(sql);
             while (reader.Read())
             {

@@ -98,11 +98,6 @@ namespace stick.ui
             this.btn_double = bg.Find("btn_double").GetComponent<Button>();
             this.btn_double.onClick.AddListener(doubleClick);
 
-            // The double button appears only on a win while AdverStrategy still allows the
-            // ESEncourageD reward. This runs once, so it uses the _isSucc stored by an earlier
-            // showResult.
-            this.btn_double.gameObject.SetActive(this._isSucc && AdverStrategy.Instance.canEncourage(stick.dao.EventSource.ESEncourageD));
-
             this._initComplete = true;
             // Shows any result that was stored before Start ran.
             showResult(this._isSucc, this._prompt, this._diamond, this._time);
@@ -155,6 +150,9 @@ namespace stick.ui
 
                 this.btn_next.gameObject.SetActive(is_success);
                 this.btn_retry.gameObject.SetActive(!is_success);
+                // The double button appears only on a win while AdverStrategy still allows the
+                // ESEncourageD reward.
+                this.btn_double.gameObject.SetActive(is_success && AdverStrategy.Instance.canEncourage(stick.dao.EventSource.ESEncourageD));
             }
         }
 
@@ -215,7 +213,7 @@ namespace stick.ui
 
 
                     // The button is hidden after one reward, so the gems can only be doubled once
-                    // per showing.
+                    // per showing; the next showResult asks AdverStrategy again.
                     this.btn_double.gameObject.SetActive(false);
                     this._hasEncourage = true;
                     break;

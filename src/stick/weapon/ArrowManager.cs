@@ -179,6 +179,7 @@ namespace stick.weapon
                 BorderList.FromBytes(out borderList, res.bytes, ref currIndex);
                 dic_border.Add(v, borderList);
             }
+            res.Dispose();
         }
 
     }
