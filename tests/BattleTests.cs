@@ -7,6 +7,7 @@ using stick.role;
 using stick.tool;
 using stick.weapon;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using utils;
 using Xunit;
@@ -146,6 +147,17 @@ namespace tests
             Assert.Equal("1", TextAt("ui_map/layer_ui/img_upgrade/text"));
             Server.destoryInstance();
             Assert.Equal(2, server.getGameProgress(_progress).time);
+        }
+
+        [Fact]
+        public void DraggingTheGroundMovesTheCameraWithTheFinger()
+        {
+            startBattle();
+            float x = Camera.main.transform.position.x;
+            Assert.True(UIInput.Drag(Find(UI + "panel_drag"), -192));
+            // A tenth of the 1920 px screen is a tenth of the ground in view: 2 tan 30° times the
+            // 6 / sin 25° from the camera to the floor.
+            Assert.Equal(2 * Mathf.Tan(30 * Mathf.Deg2Rad) * 6 / Mathf.Sin(25 * Mathf.Deg2Rad) / 10, Camera.main.transform.position.x - x, 2);
         }
 
         [Fact]
