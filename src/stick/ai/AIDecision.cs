@@ -220,9 +220,8 @@ namespace stick.ai
 
         float evaluateBuildTime(RoleType a_Type, int a_Count)
         {
-            float tmpA = 1.0f;
-            float training_flag = Server.getInstance().evaluateRoleBuildTime(a_Type);
-            return training_flag * tmpA * a_Count * buildTimeScale;
+            float unitBuildTime = Server.getInstance().evaluateRoleBuildTime(a_Type);
+            return unitBuildTime * a_Count * buildTimeScale;
         }
 
         void noneStatueMachine()
