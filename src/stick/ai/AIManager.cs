@@ -837,7 +837,7 @@ namespace stick.ai
                     uncover.Add(j);
                 }
             }
-            float costest = float.MaxValue;
+            float lowestCost = float.MaxValue;
             #region 手动排列
             // Tries every ordered choice of 3 other units from the queue for the 3 free lanes. The
             // cost is the squared distance from each unit to the first unit's x at its lane's z.
@@ -855,9 +855,9 @@ namespace stick.ai
                             tmpCost += AlignmentCost(queue[0], uncover[0] + 1, queue[i]);
                             tmpCost += AlignmentCost(queue[0], uncover[1] + 1, queue[j]);
                             tmpCost += AlignmentCost(queue[0], uncover[2] + 1, queue[k]);
-                            if (tmpCost < costest)
+                            if (tmpCost < lowestCost)
                             {
-                                costest = tmpCost;
+                                lowestCost = tmpCost;
                                 currentLine[uncover[0]] = queue[i];
                                 currentLine[uncover[1]] = queue[j];
                                 currentLine[uncover[2]] = queue[k];
@@ -884,13 +884,13 @@ namespace stick.ai
                             float tmpCost = 0;
                             tmpCost += AlignmentCost(queue[0], currUncover[0] + 1, queue[j]);
                             tmpCost += AlignmentCost(queue[0], currUncover[1] + 1, queue[k]);
-                            if (tmpCost < costest)
+                            if (tmpCost < lowestCost)
                             {
                                 foreach (int l in uncover)
                                 {
                                     currentLine[l] = null;
                                 }
-                                costest = tmpCost;
+                                lowestCost = tmpCost;
                                 currentLine[currUncover[0]] = queue[j];
                                 currentLine[currUncover[1]] = queue[k];
                                 queue[j].assist.destY = currUncover[0] + 1;
@@ -902,7 +902,7 @@ namespace stick.ai
             }
             else if (queue.Count == 2)
             {
-                // With exactly two units, lanes 1 and 2 are always used in queue order. costest is
+                // With exactly two units, lanes 1 and 2 are always used in queue order. lowestCost is
                 // never updated, so the loop leaves this same assignment every time.
                 for (int j = 0; j < queue.Count; j++)
                 {
@@ -912,7 +912,7 @@ namespace stick.ai
                         float tmpCost = 0;
                         tmpCost += Mathf.Abs(mapGrid.gridYToWroldPositionZ(2) - queue[0].transform.position.z);
                         tmpCost += Mathf.Abs(mapGrid.gridYToWroldPositionZ(3) - queue[1].transform.position.z);
-                        if (tmpCost < costest)
+                        if (tmpCost < lowestCost)
                         {
                             for (int l = 0; l < currentLine.Length; l++)
                             {
