@@ -589,20 +589,20 @@ namespace stick.ai
             }
             else
             {
-                bool floor_is_null = false;
+                bool has_floor = false;
 
                 for (int j = 0; j < ColumnCount; j++)
                 {
                     if (a_FrontFloor[j] != null)
                     {
-                        // Despite its name, this flag is true when at least one ground target
+                        // This flag is true when at least one ground target
                         // exists. In that case the ground-only list is used, and otherwise the
                         // mixed list.
-                        floor_is_null = true;
+                        has_floor = true;
                     }
                 }
 
-                if (floor_is_null)
+                if (has_floor)
                 {
                     for (int j = 0; j < ColumnCount; j++)
                     {
