@@ -333,7 +333,7 @@ namespace stick.ai
                     }
                 }
             }
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < ColumnCount; ++i)
             {
                 if (r_FrontFloor[i] != null)
                 {
@@ -355,7 +355,7 @@ namespace stick.ai
                 }
             }
             IMovement frontFloor = null, frontFly = null;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < ColumnCount; i++)
             {
                 frontFloor = this.FirstOfAB(r_FrontFloor[i], frontFloor);
                 frontFly = this.FirstOfAB(r_FrontFly[i], frontFly);
@@ -364,7 +364,7 @@ namespace stick.ai
             // than 2 units of x away from it is then cleared, so every lane fights near one common
             // front.
             IMovement final = FirstOfAB(frontFloor, frontFly);
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < ColumnCount; i++)
             {
                 if (final == null) break;
                 if (r_FrontFloor[i] != null)
@@ -382,7 +382,7 @@ namespace stick.ai
                     }
                 }
             }
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < ColumnCount; i++)
             {
                 // Each mixed lane slot takes whichever of that lane's ground or flying unit is
                 // further forward. It is null only when both are null.
@@ -1046,7 +1046,7 @@ namespace stick.ai
             {
                 for (int i = 0; i < RowCount; ++i)
                 {
-                    for (int j = 0; j < 4; ++j)
+                    for (int j = 0; j < ColumnCount; ++j)
                     {
                         if (null != align[i, j] && align[i, j].SerializationId == movement.SerializationId)
                         {
