@@ -144,7 +144,7 @@ namespace stick.ai
             // Reinforcements fire once, and only when the enemy is attacking, outnumbers this side
             // by more than 6 soldiers and the statue is below half health.
             if (!usedReinforcement
-                && enemyManager.currInstruction == Instruction.Attack && enemyManager.SoliderCount - mineManager.SoliderCount > 6
+                && enemyManager.currInstruction == Instruction.Attack && enemyManager.SoldierCount - mineManager.SoldierCount > 6
                 && beAttack.CurrHP < beAttack.TotalHP / 2)
             {
                 List<RoleType> movements = new List<RoleType>();
@@ -255,7 +255,7 @@ namespace stick.ai
 
             // A wiped-out attack ends the stage; passing the last stage ends the game as a player
             // victory.
-            if (mineManager.currInstruction == Instruction.Attack && mineManager.SoliderCount == 0)
+            if (mineManager.currInstruction == Instruction.Attack && mineManager.SoldierCount == 0)
             {
                 currStage++;
                 // Each cleared wave cuts later build estimates by 0.15: the scale goes 1.0, 0.85,

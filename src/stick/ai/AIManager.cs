@@ -73,11 +73,11 @@ namespace stick.ai
         private bool isPause;
 
         /// <summary>
-        /// Miners are counted in SoliderCount with weight 1, so taking their list count away leaves
+        /// Miners are counted in SoldierCount with weight 1, so taking their list count away leaves
         /// only the weighted fighting units.
         /// </summary>
-        public int NormalCanFightCount { get { return this.SoliderCount - this.type_movements[RoleType.Miner].Count; } }
-        public int SoliderCount
+        public int NormalCanFightCount { get { return this.SoldierCount - this.type_movements[RoleType.Miner].Count; } }
+        public int SoldierCount
         {
             get
             {
@@ -414,7 +414,7 @@ namespace stick.ai
         {
             // One castle per 5 weighted soldiers, rounded up and clamped to 1..4. For example, 12
             // soldiers give (12+4)/5 = 3 castles, and 0 soldiers still give 1.
-            int count = (this.SoliderCount + 5 - 1) / 5;
+            int count = (this.SoldierCount + 5 - 1) / 5;
             if (count == 0) { count = 1; }
             if (count > 4) { count = 4; }
             return count;
