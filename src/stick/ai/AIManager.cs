@@ -283,7 +283,7 @@ namespace stick.ai
             // The filters keep only units whose king is this manager. The caller runs this on the
             // enemy manager, so the units returned are the caller's targets.
             System.Func<IMovement, bool> isShootEnemy = (m) => { return m._king.isLeft == this.isLeft && m.type == RoleType.Kite && m.type != RoleType.Archer_Castle; };
-            System.Func<IMovement, bool> isSwardEnemy = (m) => { return m._king.isLeft == this.isLeft && m.type != RoleType.Kite && m.type != RoleType.Archer_Castle; };
+            System.Func<IMovement, bool> isSwordEnemy = (m) => { return m._king.isLeft == this.isLeft && m.type != RoleType.Kite && m.type != RoleType.Archer_Castle; };
             //
             // Compute front
             //
@@ -319,7 +319,7 @@ namespace stick.ai
                         {
                             r_FrontFly[currLine] = m;
                         }
-                        if (null == r_FrontFloor[currLine] && isSwardEnemy(m))
+                        if (null == r_FrontFloor[currLine] && isSwordEnemy(m))
                         {
                             r_FrontFloor[currLine] = m;
                         }
@@ -746,8 +746,8 @@ namespace stick.ai
         /// This comparison sorts by x descending. The "more" comparison sorts ascending. The sort
         /// puts the unit nearest the enemy first for each facing.
         /// </summary>
-        private Comparison<IMovement> movement_comparsion_less = (m1, m2) => { if (m1.transform.position.x < m2.transform.position.x) { return 1; } else if (m1.transform.position.x == m2.transform.position.x) { return 0; } else { return -1; } };
-        private Comparison<IMovement> movement_comparsion_more = (m1, m2) => { if (m1.transform.position.x > m2.transform.position.x) { return 1; } else if (m1.transform.position.x == m2.transform.position.x) { return 0; } else { return -1; } };
+        private Comparison<IMovement> movement_comparison_less = (m1, m2) => { if (m1.transform.position.x < m2.transform.position.x) { return 1; } else if (m1.transform.position.x == m2.transform.position.x) { return 0; } else { return -1; } };
+        private Comparison<IMovement> movement_comparison_more = (m1, m2) => { if (m1.transform.position.x > m2.transform.position.x) { return 1; } else if (m1.transform.position.x == m2.transform.position.x) { return 0; } else { return -1; } };
 
         private void updateSingleAlignment(IMovement[,] a_Align, bool a_IsFaceLeft, params RoleType[] a_Types)
         {
@@ -756,7 +756,7 @@ namespace stick.ai
             {
                 all.AddRange(this.type_movements[type]);
             }
-            all.Sort(a_IsFaceLeft ? this.movement_comparsion_more : this.movement_comparsion_less);
+            all.Sort(a_IsFaceLeft ? this.movement_comparison_more : this.movement_comparison_less);
             for (int i = 0; i < RowCount; i++)
             {
                 for (int j = 0; j < ColumnCount; j++)
