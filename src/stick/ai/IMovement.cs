@@ -101,7 +101,7 @@ namespace stick.ai
         private bool ensureInitialized()
         {
             if (_initialized) return true;
-            if ((Object)null == _king) return false;
+            if (null == _king) return false;
             _initialized = true;
             Initialize();
             return true;

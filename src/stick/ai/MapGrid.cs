@@ -69,7 +69,7 @@ namespace stick.ai
         /// </summary>
         public void updateNode()
         {
-            if ((Object)null == _leftKing)
+            if (null == _leftKing)
             {
                 _leftKing = GameObject.Find("statue_left").GetComponent<AIManager>();
             }
