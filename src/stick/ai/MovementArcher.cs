@@ -168,10 +168,10 @@ namespace stick.ai
       dir.y = 0;
       if (dir == Vector3.zero)
         dir = transform.forward;
-      float qrt_magnitude = dir.sqrMagnitude;
+      float sqr_magnitude = dir.sqrMagnitude;
       // Too far from the target (beyond ArriveRange) falls back to plain walking toward
       // patrolPoints[0]. From here on patrolPoints must be non-empty.
-      if (qrt_magnitude >= _sqrArriveDistance)
+      if (sqr_magnitude >= _sqrArriveDistance)
       {
         arrow_on_hand.SetActive(false);
         status_moveTo();

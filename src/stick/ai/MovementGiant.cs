@@ -150,9 +150,9 @@ namespace stick.ai
           Quaternion lookRotation = Quaternion.LookRotation(to_enemy.normalized);
           transform.rotation = Quaternion.Slerp(transform.rotation, lookRotation, 0.1f);
         }
-        float qrt_magnitude = to_enemy.sqrMagnitude;
+        float sqr_magnitude = to_enemy.sqrMagnitude;
         // Inside 6 units but outside AttackRange it walks straight at the target at full speed.
-        if (qrt_magnitude > _sqrAttackRange)
+        if (sqr_magnitude > _sqrAttackRange)
         {
           MoveDir = dir;
           speed = attr.MoveSpeed;

@@ -148,8 +148,8 @@ namespace stick.ai
       dir.y = 0;
       if (dir == Vector3.zero)
         dir = transform.forward;
-      float qrt_magnitude = dir.sqrMagnitude;
-      if (qrt_magnitude >= _sqrArriveDistance)
+      float sqr_magnitude = dir.sqrMagnitude;
+      if (sqr_magnitude >= _sqrArriveDistance)
       {
         arrow_on_hand.SetActive(false);
         status_moveTo();
