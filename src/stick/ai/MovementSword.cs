@@ -86,7 +86,7 @@ namespace stick.ai
                     {
                         // With no unit in front, or when besieging, the sword fighter engages
                         // directly. Otherwise it only holds its place in the formation.
-                        if ((UnityEngine.Object)null == assist.front || ShouldBesiege )
+                        if (null == assist.front || ShouldBesiege )
                         {
                             CurrStatus = ESwordStatus.PatrolAttack;
                         }
@@ -162,7 +162,7 @@ namespace stick.ai
 
         private void status_patrolAttack()
         {
-            if ((UnityEngine.Object)null == AttackAim)
+            if (null == AttackAim)
             {
                 return;
             }

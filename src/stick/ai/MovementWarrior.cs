@@ -65,7 +65,7 @@ namespace stick.ai
                     }
                 case EMovementInstruction.Attack:
                     {
-                        if ((UnityEngine.Object)null == assist.front || ShouldBesiege)
+                        if (null == assist.front || ShouldBesiege)
                         {
                             CurrStatus = EWarriorStatus.PatrolAttack;
                         }
@@ -164,7 +164,7 @@ namespace stick.ai
 
         private void status_patrolAttack()
         {
-            if((UnityEngine.Object)null == AttackAim)
+            if(null == AttackAim)
             {
                 return;
             }

@@ -85,7 +85,7 @@ namespace stick.ai
         /// </summary>
         public void updateSonList()
         {
-            _sons.RemoveAll(son => (Object)null == son || null == _king.FindAIBySerializationId(son.SerializationId));
+            _sons.RemoveAll(son => null == son || null == _king.FindAIBySerializationId(son.SerializationId));
         }
 
         private void walkTo(Vector3 a_Position, float a_Tolerance)
