@@ -47,7 +47,7 @@ namespace stick.ai
         /// <summary>
         /// Exhausted mines are pruned every 0.31 s rather than every fixed step.
         /// </summary>
-        private const float _IntervalMineUpdate = 31e-2f;
+        private const float _IntervalMineUpdate = 0.31f;
         private float _deltaMineUpdate = 0;
 
         public MovementMiner()
@@ -185,8 +185,8 @@ namespace stick.ai
             // drop-off x. This holds whatever the status, so a partial load counts too.
             if (currGold > 0)
             {
-                if ((IsLeft && transform.position.x <= _king.lineInfo.spike_l + 10e-1f)
-                    || (!IsLeft && transform.position.x >= _king.lineInfo.spike_r - 10e-1f))
+                if ((IsLeft && transform.position.x <= _king.lineInfo.spike_l + 1f)
+                    || (!IsLeft && transform.position.x >= _king.lineInfo.spike_r - 1f))
                 {
                     // The cast truncates fractional gold.
                     _king.addGold((int)currGold, transform.position);
