@@ -200,10 +200,9 @@ namespace stick.ai
     public override void notifyComputePatrol(Vector3 a_DestinationPos)
     {
       patrolPoints.Clear();
-      Vector3 tmp_dir = Vector3.left;
       // Dot with Vector3.left is the cosine to the x axis, so this asks whether the destination is
       // more than 45° off that axis; if so a 45° point is used instead.
-      float cos_theta = Vector3.Dot(tmp_dir, (a_DestinationPos - transform.position).normalized);
+      float cos_theta = Vector3.Dot(Vector3.left, (a_DestinationPos - transform.position).normalized);
       if (Mathf.Abs(cos_theta) < 0.70710677f)
       {
         // 要补上一段:使终点按照合理的方向移动
