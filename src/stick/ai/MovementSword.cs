@@ -281,8 +281,7 @@ namespace stick.ai
         public override void notifyComputePatrol(Vector3 a_DestinationPos)
         {
             patrolPoints.Clear();
-            var defaultDir = Vector3.left;
-            var angle = Vector3.Dot(defaultDir, (a_DestinationPos - transform.position).normalized);
+            var angle = Vector3.Dot(Vector3.left, (a_DestinationPos - transform.position).normalized);
             if(Mathf.Abs(angle) < 0.707106781f) //45度
             {
                 float ez = a_DestinationPos.z - transform.position.z;
