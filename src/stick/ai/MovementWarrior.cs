@@ -178,8 +178,8 @@ namespace stick.ai
                 Vector3 dir = AttackAim.position - transform.position;
                 dir.y = 0;
                 var nor = dir.normalized;
-                float angle = Vector3.Dot(nor, transform.forward);  //cos0
-                if (angle < 0.96f)  //约大于16度
+                float cos_theta = Vector3.Dot(nor, transform.forward);  //cos0
+                if (cos_theta < 0.96f)  //约大于16度
                 {
                     Quaternion targetRotation = Quaternion.LookRotation(dir.normalized);
                     transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, 0.1f);
@@ -197,7 +197,7 @@ namespace stick.ai
                 {
                     MoveDir = Vector3.zero;
                     change_common_status(ActionType.Idle);
-                    if (_elapseAttack > attr.AttackRate && angle >= 0.96f)
+                    if (_elapseAttack > attr.AttackRate && cos_theta >= 0.96f)
                     {
                         _elapseAttack = 0;
                         IsAttacking = true;
@@ -220,8 +220,8 @@ namespace stick.ai
         public override void notifyComputePatrol(Vector3 a_DestinationPos)
         {
             patrolPoints.Clear();
-            var angle = Vector3.Dot(Vector3.left, (a_DestinationPos - transform.position).normalized);
-            if (Mathf.Abs(angle) < 0.707106781f) //45度
+            var cos_theta = Vector3.Dot(Vector3.left, (a_DestinationPos - transform.position).normalized);
+            if (Mathf.Abs(cos_theta) < 0.707106781f) //45度
             {
                 float ez = a_DestinationPos.z - transform.position.z;
                 float ex = (a_DestinationPos.x - transform.position.x) > 0 ? Mathf.Abs(ez) : -Mathf.Abs(ez);
@@ -255,9 +255,9 @@ namespace stick.ai
                 if (null != AttackAim)
                 {
                     Vector3 dir = AttackAim.position - transform.position;
-                    float angle = Vector3.Dot(dir.normalized, transform.forward);
+                    float cos_theta = Vector3.Dot(dir.normalized, transform.forward);
                     //射线距离缩短，这里偏移
-                    if (dir.sqrMagnitude <= _sqrAttackDistance * 1.5f * 1.5f && angle >= 0.866)  //能容忍的界线作为自身30度角的余弦
+                    if (dir.sqrMagnitude <= _sqrAttackDistance * 1.5f * 1.5f && cos_theta >= 0.866)  //能容忍的界线作为自身30度角的余弦
                     {
                         //准确的拿到目标
                         GameObject obj = AttackAim.gameObject;
