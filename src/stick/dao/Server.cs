@@ -53,7 +53,7 @@ namespace stick.dao
             _userDB = new SQLOperator("URI=file:" + Application.persistentDataPath + "/stickwar_user.db");
 
             // Seeds from the millisecond part of the clock, so the seed is always in 0..999.
-            _random = new System.Random((int)DateTime.UtcNow.Millisecond);
+            _random = new System.Random(DateTime.UtcNow.Millisecond);
             _game_progresses = new List<game_progress>();
             _skill_info = new List<upgrade_info>();
             _skill_info_dic = new Dictionary<RoleType, List<upgrade_info>>();
