@@ -649,7 +649,7 @@ namespace stick.dao
                 return r + relative[v.id];
             });
             // Maximum total assumes each skill can reach level 3.
-            int sum = 3 * skills.Count;
+            int sum = (int)SkillLevel.SL_Three * skills.Count;
             return compute_role_level(current, sum);
         }
 
