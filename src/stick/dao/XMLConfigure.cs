@@ -56,26 +56,26 @@ namespace stick.dao
                     levelConfigure.str_succ = item.SelectSingleNode("str_succ").InnerText;
                     levelConfigure.str_fail = item.SelectSingleNode("str_fail").InnerText;
 
-                    XmlNodeList levelItems2 = item.SelectNodes("stage");
+                    XmlNodeList stageNodes = item.SelectNodes("stage");
 
                     // Slot 0 holds the default wave, and stage id n goes to slot n+1, so stage ids
                     // must run 0..count-1 without gaps.
-                    StageItem[][] info = new StageItem[levelItems2.Count + 1][];
+                    StageItem[][] info = new StageItem[stageNodes.Count + 1][];
                     // 加载默认出兵
                     XmlNode node = item.SelectSingleNode("default");
                     StageItem[] stageItem = getStageItems(node);
                     info[0] = stageItem;
 
-                    foreach (XmlElement item2 in levelItems2)
+                    foreach (XmlElement stageNode in stageNodes)
                     {
-                        int id = int.Parse(item2.GetAttribute("id"));
-                        StageItem[] items = getStageItems(item2);
+                        int id = int.Parse(stageNode.GetAttribute("id"));
+                        StageItem[] items = getStageItems(stageNode);
                         info[id + 1] = items;
                     }
                     levelConfigure.stageInfo = info;
 
-                    XmlNode item3 = item.SelectSingleNode("reinforcement");
-                    StageItem[] reinforcements = getStageItems(item3);
+                    XmlNode reinforcementNode = item.SelectSingleNode("reinforcement");
+                    StageItem[] reinforcements = getStageItems(reinforcementNode);
                     levelConfigure.reinforcement = reinforcements;
 
                     Dictionary<int, int> aiConfig = new Dictionary<int, int>();
