@@ -135,7 +135,7 @@ namespace stick.ui
 			var gps = Server.getInstance().getAllGameProgress();
 			foreach(var gp in gps)
 			{
-				Server.getInstance().completeLevel((int)gp.id , 10);
+				Server.getInstance().completeLevel(gp.id , 10);
 			}
 		}
 
@@ -178,14 +178,12 @@ namespace stick.ui
 
 		public bool hasMore()
 		{
-			bool tmp = haveMore;
-			return tmp;
+			return haveMore;
 		}
 
 		public int getGameId()
 		{
-			int id = gameid;
-			return id;
+			return gameid;
 		}
 
 		public void more()
