@@ -48,7 +48,7 @@ namespace stick.ui
 		private Toggle				_toggleMusic;
 		private Toggle				_toggleEffect;
 
-		private EffectBlink efs2;
+		private EffectBlink signBlink;
 
 		private SignUI su;
 
@@ -83,17 +83,17 @@ namespace stick.ui
 
 			utils.AudioManager.Instance.playBackGroundMusic(utils.AudioManager.BGM.Normal);
 
-			efs2 = GameObject.Find("btn_1_Image").GetComponent<EffectBlink>();
+			signBlink = GameObject.Find("btn_1_Image").GetComponent<EffectBlink>();
 			su = panel_sign.GetComponent<SignUI>();
 			panel_sign.SetActive(true);
 			// The blinking effect on the sign button runs only while signing in is still possible
 			// today.
 			if(su.getCanSign()){
 				panel_sign.SetActive(true);
-				efs2.resumeAction();
+				signBlink.resumeAction();
 			}else{
 				panel_sign.SetActive(false);
-				efs2.pauseAction();
+				signBlink.pauseAction();
 			}
 
 			NativeBridge.Instance.loadShiPing();
@@ -161,7 +161,7 @@ namespace stick.ui
 			// Once the player has signed in while the panel is open, the blink is stopped.
 			if(panel_sign.activeSelf){
 				if(!su.getCanSign()){
-					efs2.pauseAction();
+					signBlink.pauseAction();
 				}
 			}
 		}
@@ -387,21 +387,21 @@ namespace stick.ui
 				// saves, all slots hold saves. For example, 1 save gives 2 slots and 2 saves give
 				// 3 slots.
 				int item_count		= progress_count == 3 ? 3 : progress_count + 1;
-				// The value is used as the horizontal start of the row, and y_next is the step
+				// The value is used as the horizontal start of the row, and x_next is the step
 				// between slots. Three slots sit at -512, 0 and 512; two sit at -360 and 360.
-				var y				= item_count == 3 ? -512 : -360;
-				var y_next			= item_count == 3 ? 512 : 720;
+				var x				= item_count == 3 ? -512 : -360;
+				var x_next			= item_count == 3 ? 512 : 720;
 
 
 				for(int i = 0; i < item_count; ++i)
 				{
 					var item 			= GameObject.Instantiate(prefabItemGame, panel_items);
-					item.GetComponent<RectTransform>().anchoredPosition = new Vector2(y + y_next * i, 0);
+					item.GetComponent<RectTransform>().anchoredPosition = new Vector2(x + x_next * i, 0);
 
 					var panel_flag 		= item.transform.Find("panel_flag");
 					var panel_delete 	= item.transform.Find("panel_delete");
 					var text_status 	= item.transform.Find("text_status").GetComponent<Text>();
-					var text_context	= item.transform.Find("text_content").GetComponent<Text>();
+					var text_content	= item.transform.Find("text_content").GetComponent<Text>();
 					var img_time		= item.transform.Find("img_time");
 					var text_time		= img_time.Find("text_time").GetComponent<Text>();
 
@@ -418,11 +418,11 @@ namespace stick.ui
 						panel_delete.gameObject.SetActive(false);
 						text_status.gameObject.SetActive(false);
 
-						text_context.gameObject.SetActive(true);
-						text_context.text = "新游戏";
+						text_content.gameObject.SetActive(true);
+						text_content.text = "新游戏";
 						// The label is lowered by 100 units because the status and time lines are
 						// hidden on a new-game slot.
-						text_context.transform.localPosition = new Vector3(text_context.transform.localPosition.x, text_context.transform.localPosition.y - 100, text_context.transform.localPosition.z);
+						text_content.transform.localPosition = new Vector3(text_content.transform.localPosition.x, text_content.transform.localPosition.y - 100, text_content.transform.localPosition.z);
 						item.GetComponent<Button>().onClick.AddListener(delegate(){
 							_audioClient.playEffect("musics/effect_btn_click");
 							panel_create.gameObject.SetActive(true);
@@ -464,13 +464,13 @@ namespace stick.ui
 
 						if(curr > 10)
 						{
-							text_context.text = "游戏已结束";
+							text_content.text = "游戏已结束";
 							text_status.gameObject.SetActive(false);
 						}
 						else
 						{
 							text_status.text = "第" + (progresses[i].currLevel + 1) + "关";
-							text_context.text = "继续游戏";
+							text_content.text = "继续游戏";
 						}
 						item.GetComponent<Button>().onClick.AddListener(delegate(){
 							print("loadscene===000");
@@ -507,10 +507,10 @@ namespace stick.ui
 
 							text_status.gameObject.SetActive(false);
 							img_time.gameObject.SetActive(false);
-							text_context.text = "新游戏";
+							text_content.text = "新游戏";
 							// The label is lowered by the same 100 units as on a fresh new-game
 							// slot, so both layouts match.
-							text_context.transform.localPosition = new Vector3(text_context.transform.localPosition.x, text_context.transform.localPosition.y - 100, text_context.transform.localPosition.z);
+							text_content.transform.localPosition = new Vector3(text_content.transform.localPosition.x, text_content.transform.localPosition.y - 100, text_content.transform.localPosition.z);
 							// The old listeners are cleared so that this slot no longer loads the
 							// deleted progress id. After that it only opens the create panel.
 							item.GetComponent<Button>().onClick.RemoveAllListeners();
