@@ -288,11 +288,11 @@ namespace stick.ui
 			{
 				// This must stay the inverse of the effect mapping below, to match how the toggles
 				// are initialised.
-				ins.MusicVolume = _toggleMusic.isOn? 0f : 0.8f;
+				ins.MusicVolume = _toggleMusic.isOn? 0f : utils.AudioManager.defaultVolume;
 			}
 			else
 			{
-				ins.EffectVolume = _toggleEffect.isOn? 0.8f : 0f;
+				ins.EffectVolume = _toggleEffect.isOn? utils.AudioManager.defaultVolume : 0f;
 			}
 		}
 
