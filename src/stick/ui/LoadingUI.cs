@@ -57,8 +57,7 @@ namespace stick.ui
 
         public int getGameId()
         {
-            int gameId= GameMainUI.gameid;
-            return gameId;
+            return GameMainUI.gameid;
         }
 
 
