@@ -90,7 +90,7 @@ namespace stick.ui
             
         }
         
-        private IEnumerator asyncMoveFromStreamingAssertsToPersistent(string filename,bool bOverride=false)
+        private IEnumerator asyncMoveFromStreamingAssetsToPersistent(string filename,bool bOverride=false)
         {
             string src = Application.streamingAssetsPath + filename;
             string dst= Application.persistentDataPath + filename;
