@@ -36,7 +36,7 @@ namespace stick.ui {
 		public const int _CdTicks = 1800000000;
 
 		// 鼓励次数 当前逻辑下设为2147483647
-		private const int i_EncourageTimes = 2147483647;
+		private const int i_EncourageTimes = int.MaxValue;
 
 		[SerializeField]
 		private Transform[] circles;
