@@ -58,17 +58,17 @@ namespace stick.ui
         {
             // Looks up an existing dialog under the canvas first, so repeated calls reuse one
             // instance instead of stacking copies.
-            Transform canvans = utils.UIUtils.findCanvans(currNode).transform;
-            var ret1 = canvans.Find("DialogNormal");
+            Transform canvas = utils.UIUtils.findCanvans(currNode).transform;
+            var ret = canvas.Find("DialogNormal");
 
-            if (null == ret1)
+            if (null == ret)
             {
                 GameObject go = Resources.Load<GameObject>("Prefabs/dialog_normal");
-                ret1 = GameObject.Instantiate<GameObject>(go, canvans).transform;
+                ret = GameObject.Instantiate<GameObject>(go, canvas).transform;
                 // The instance is renamed so the Find above matches it on the next call.
-                ret1.name = "DialogNormal";
+                ret.name = "DialogNormal";
             }
-            return ret1.GetComponent<DialogNormal>();
+            return ret.GetComponent<DialogNormal>();
         }
 
         public void showPrompt(string str = "", bool can_select = true, string str_ok = "确定", string str_cancel = "取消")
@@ -109,9 +109,9 @@ namespace stick.ui
                 else
                 {
                     this.btn_cancel.gameObject.SetActive(false);
-                    var pos = this.btn_ok.GetComponent<RectTransform>();
+                    var rt = this.btn_ok.GetComponent<RectTransform>();
                     // With a single button, OK is centred horizontally and keeps its height.
-                    pos.anchoredPosition = new Vector2(0, pos.anchoredPosition.y);
+                    rt.anchoredPosition = new Vector2(0, rt.anchoredPosition.y);
                 }
                 this.text_prompt.gameObject.SetActive(true);
                 this.text_prompt.text = _str_prompt;
