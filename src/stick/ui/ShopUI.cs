@@ -90,9 +90,9 @@ namespace stick.ui {
 
 			// The horizontal gap splits the width left after margins and one 280-wide item across
 			// 3 gaps for 4 columns. For a width of 1200: (1200 - 40 - 280) / 3 ≈ 293.3.
-			float value = (width - 2 * LEFT_PIXEL - 280)/(4-1);
+			float stepX = (width - 2 * LEFT_PIXEL - 280)/(4-1);
 			// 上下留白...
-			float value2 = (height - 2 * TOP_PIXEL - 368)/(2 - 1);
+			float stepY = (height - 2 * TOP_PIXEL - 368)/(2 - 1);
 
 			this._btns = new Transform[8];
 			this._propItems = new PropItem[8];
@@ -110,7 +110,7 @@ namespace stick.ui {
 				RectTransform nodert = node.GetComponent<RectTransform>();
 				// The 140 and 184 offsets are half of the 280 by 368 item, so the anchor sits at
 				// the item centre. i%4 picks the column and i/4 picks the row.
-				nodert.anchoredPosition = new Vector2(LEFT_PIXEL + 140 + value * (i%4), -TOP_PIXEL - 184 - value2 * (i/4));
+				nodert.anchoredPosition = new Vector2(LEFT_PIXEL + 140 + stepX * (i%4), -TOP_PIXEL - 184 - stepY * (i/4));
 
 				// 物品的名称赋值...
 				(node.Find("text_name").GetComponent<Text>()).text = item.name;
