@@ -306,13 +306,13 @@ namespace stick.ui
         void update_panel_btn(RoleType type)
         {
             List<upgrade_info> _skills_info = _server.getSkillsByType(type);
-            int[] leves = new int[_skills_info.Count];
+            int[] levels = new int[_skills_info.Count];
             for (int i = 0; i < _skills_info.Count; ++i)
             {
-                leves[i] = _upgrade_relative[_skills_info[i].id];
+                levels[i] = _upgrade_relative[_skills_info[i].id];
             }
             int index = type_to_index(type);
-            btns[index].GetComponent<UpgradeBtnItem>().setLevel(leves);
+            btns[index].GetComponent<UpgradeBtnItem>().setLevel(levels);
         }
 
         /*将int索引值转化为RoleType类型*/
