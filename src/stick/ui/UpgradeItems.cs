@@ -72,7 +72,7 @@ namespace stick.ui {
                 // Levels go from 0 to 3. Each level fills a third, so 3 gives about 1.0.
                 items[i].progress.fillAmount = levels[i] * 0.33333333f;
 
-                if (3 == levels[i]) {
+                if ((int)SkillLevel.SL_Three == levels[i]) {
                     items[i].full.gameObject.SetActive(true);
                 }
             }

@@ -278,7 +278,7 @@ namespace stick.ui
             {
                 ret = false;
             }
-            else if (_upgrade_relative.ContainsKey(skill_id) && _upgrade_relative[skill_id] < 3)
+            else if (_upgrade_relative.ContainsKey(skill_id) && _upgrade_relative[skill_id] < (int)SkillLevel.SL_Three)
             {
                 // Cached level and server state are both changed, and one point is spent each
                 // time.
