@@ -81,12 +81,12 @@ namespace stick.ui
             {
                 bool isOn = this._toggleEffect.isOn;
                 // Volume is either 0.8 or 0, never the previous level.
-                this._audioManager.EffectVolume = isOn ? 0.8f : 0.0f;
+                this._audioManager.EffectVolume = isOn ? utils.AudioManager.defaultVolume : 0.0f;
             }
             else if ("music" == type)
             {
                 bool isOn = this._toggleMusic.isOn;
-                this._audioManager.MusicVolume = isOn ? 0.8f : 0.0f;
+                this._audioManager.MusicVolume = isOn ? utils.AudioManager.defaultVolume : 0.0f;
             }
             else
             {
