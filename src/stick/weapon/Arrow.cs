@@ -159,7 +159,7 @@ namespace stick.weapon
             // The horizontal travel follows the flattened aim direction, so the flight plane can
             // point anywhere in x and z.
             offset = norm * Mathf.Abs(v0.x) * timer;
-            offset.y = v0.y * timer - 0.5f * 9.8f * timer * timer;
+            offset.y = v0.y * timer - 0.5f * gravity * timer * timer;
             transform.position = originPos + offset;
         }
 
