@@ -110,7 +110,7 @@ namespace stick.weapon
         /// </summary>
         public void startFly(IMovement aim)
         {
-            startFly(((Component)aim).transform.position, aim.MoveDir, aim.speed);
+            startFly(aim.transform.position, aim.MoveDir, aim.speed);
         }
 
         /// <summary>
