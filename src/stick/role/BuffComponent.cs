@@ -48,13 +48,13 @@ namespace stick.role
         void notifyOwner()
         {
             IMovement movement = GetComponent<IMovement>();
-            if ((Object)null != movement)
+            if (null != movement)
             {
                 movement.BufferUpdateNotify();
                 return;
             }
             AIManager manager = GetComponent<AIManager>();
-            if ((Object)null != manager)
+            if (null != manager)
             {
                 manager.BufferUpdateNotify();
             }

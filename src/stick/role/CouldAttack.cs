@@ -34,7 +34,7 @@ namespace stick.role
         private AIAttribute ownerAttr()
         {
             IMovement movement = GetComponent<IMovement>();
-            return (Object)null != movement ? movement.attr : GetComponent<AIManager>().attr;
+            return null != movement ? movement.attr : GetComponent<AIManager>().attr;
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace stick.role
                 if (debuff.debuffType == DebuffType.Stun)
                 {
                     // A castle cannot be knocked back or stunned.
-                    if ((Object)null == movement) continue;
+                    if (null == movement) continue;
                     movement.BeBackUp(debuff.centerPos, debuff.radius);
                 }
                 addDebuff(debuff);
@@ -105,7 +105,7 @@ namespace stick.role
         {
             _dead = true;
             IMovement movement = GetComponent<IMovement>();
-            if ((Object)null == movement)
+            if (null == movement)
             {
                 GetComponent<AIManager>().die();
                 return;
