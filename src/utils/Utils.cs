@@ -30,7 +30,7 @@ namespace utils
         {
             // Byte order comes from BitConverter, the machine's own order; getInt32 reads it back
             // the same way.
-            byte[] tmp = BitConverter.GetBytes((Int32)value);
+            byte[] tmp = BitConverter.GetBytes(value);
             foreach (var v in tmp)
             {
                 // Advances startIndex by 4; the array must have room or it throws
@@ -59,7 +59,7 @@ namespace utils
 
         public static int getInt32(byte[] bytes, ref int startIndex)
         {
-            int ret = (int)BitConverter.ToInt32(bytes, startIndex);
+            int ret = BitConverter.ToInt32(bytes, startIndex);
             // Moves the cursor past the 4 bytes read so calls can be chained.
             startIndex += 4;
             return ret;
