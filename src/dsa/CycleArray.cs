@@ -51,9 +51,9 @@ namespace dsa
         public T[] get()
         {
             // Number of stored items, oldest first; e.g. size 4, front 3, tail 1 gives 2.
-            int _sizex = (_size + _tail - _front) % _size;
-            T[] list = new T[_sizex];
-            for (int i = 0; i < _sizex; i++)
+            int count = (_size + _tail - _front) % _size;
+            T[] list = new T[count];
+            for (int i = 0; i < count; i++)
             {
                 list[i] = _data[(_front+i)%_size];
             }
