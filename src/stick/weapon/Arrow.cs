@@ -117,7 +117,7 @@ namespace stick.weapon
         /// Deals damage at most once, then keeps the arrow visible for a short time (0.5 s on a
         /// hit, 0.8 s on a miss) before it goes back to the pool.
         /// </summary>
-        public IEnumerator endFLy(Collider other)
+        public IEnumerator endFly(Collider other)
         {
             isFly = false;
             CouldAttack beAttack = null;
@@ -145,7 +145,7 @@ namespace stick.weapon
             // Arrows that miss everything are recycled once they drop below y = -100.
             if (transform.position.y < -100.0f)
             {
-                StartCoroutine(endFLy(null));
+                StartCoroutine(endFly(null));
             }
             meshRenderer.enabled = true;
             trailRenderer.enabled = true;
@@ -173,7 +173,7 @@ namespace stick.weapon
             if (!isUsed)
             {
                 isUsed = true;
-                StartCoroutine(endFLy(other));
+                StartCoroutine(endFly(other));
             }
         }
 
@@ -182,7 +182,7 @@ namespace stick.weapon
             if (!isUsed)
             {
                 isUsed = true;
-                StartCoroutine(endFLy(other));
+                StartCoroutine(endFly(other));
             }
         }
     }
