@@ -14,7 +14,7 @@ namespace utils
         /// </summary>
         private const float _intervalUpdate = 0.2f;
         private float _lastTime;
-        private int _iFrams;
+        private int _iFrames;
         private float _currFPS;
 
         void Start()
@@ -26,7 +26,7 @@ namespace utils
             this._textStyle.normal.textColor = new Color(0.5f, 0.2f, 0.4f);
 
             this._lastTime = Time.realtimeSinceStartup;
-            this._iFrams = 0;
+            this._iFrames = 0;
             // Shows 60 until the first measurement lands.
             this._currFPS = 60f;
         }
@@ -38,12 +38,12 @@ namespace utils
 
         void Update()
         {
-            ++this._iFrams;
+            ++this._iFrames;
             if (Time.realtimeSinceStartup > this._lastTime + _intervalUpdate)
             {
                 // Frames divided by elapsed real time. Example: 12 frames over 0.2 s gives 60.
-                this._currFPS = this._iFrams / (Time.realtimeSinceStartup - this._lastTime);
-                this._iFrams = 0;
+                this._currFPS = this._iFrames / (Time.realtimeSinceStartup - this._lastTime);
+                this._iFrames = 0;
                 this._lastTime = Time.realtimeSinceStartup;
             }
         }
