@@ -269,7 +269,7 @@ namespace tests
             Click(UI + "panel_order/btn_1");
             Engine.Run(6f);
             MapGrid grid = left.mapGrid;
-            float[] lanes = Enumerable.Range(1, 4).Select(grid.gridYToWroldPositionZ).ToArray();
+            float[] lanes = Enumerable.Range(1, 4).Select(grid.gridYToWorldPositionZ).ToArray();
             IMovement[] swords = units(left, RoleType.Swordsman);
             Assert.All(swords, m => Assert.Contains(lanes, z => Mathf.Abs(z - m.transform.position.z) < 0.1f));
             // Four in the front row at the idle line, the fifth a row (0.8) behind.

@@ -508,7 +508,7 @@ namespace stick.ai
                         // row j+1.
                         v.x = a_DestinationPosX + unit * (i + a_OffsetColumn) * 0.8f;
                         v.y = 0;
-                        v.z = mapGrid.gridYToWroldPositionZ(j + 1);
+                        v.z = mapGrid.gridYToWorldPositionZ(j + 1);
 
                         // A unit within 6 units of its slot gets a single direct point. A unit
                         // further away is switched to MoveTo and asks for a computed path.
@@ -628,7 +628,7 @@ namespace stick.ai
                         // Melee rows stack back from the front at 0.4 units per row.
                         v.x = destination_fa + unit * i * 0.4f;
                         v.y = 0;
-                        v.z = mapGrid.gridYToWroldPositionZ(j + 1);
+                        v.z = mapGrid.gridYToWorldPositionZ(j + 1);
 
                         if ((v - a_Align[i, j].transform.position).sqrMagnitude < 6 * 6)
                         {
@@ -691,7 +691,7 @@ namespace stick.ai
                         // destination.
                         v.x = destination_fa + unit * (a_RowCount - i - 1) * 0.4f;
                         v.y = 0;
-                        v.z = mapGrid.gridYToWroldPositionZ(j + 1);
+                        v.z = mapGrid.gridYToWorldPositionZ(j + 1);
 
                         if ((v - a_Align[i, j].transform.position).sqrMagnitude < 6 * 6)
                         {
@@ -794,7 +794,7 @@ namespace stick.ai
         }
         private float AlignmentCost(IMovement first, int a_GridY, IMovement currMovement)
         {
-            Vector3 v = new Vector3(first.transform.position.x, 0, mapGrid.gridYToWroldPositionZ(a_GridY));
+            Vector3 v = new Vector3(first.transform.position.x, 0, mapGrid.gridYToWorldPositionZ(a_GridY));
             return (v - currMovement.transform.position).sqrMagnitude;
         }
         public bool isAlignmentEnough(List<IMovement> queue, IMovement[] currLine)
@@ -910,8 +910,8 @@ namespace stick.ai
                     {
                         if (j == k) continue;
                         float tmpCost = 0;
-                        tmpCost += Mathf.Abs(mapGrid.gridYToWroldPositionZ(2) - queue[0].transform.position.z);
-                        tmpCost += Mathf.Abs(mapGrid.gridYToWroldPositionZ(3) - queue[1].transform.position.z);
+                        tmpCost += Mathf.Abs(mapGrid.gridYToWorldPositionZ(2) - queue[0].transform.position.z);
+                        tmpCost += Mathf.Abs(mapGrid.gridYToWorldPositionZ(3) - queue[1].transform.position.z);
                         if (tmpCost < lowestCost)
                         {
                             for (int l = 0; l < currentLine.Length; l++)

@@ -49,7 +49,7 @@ namespace stick.ai
             rightBorder = new Pair<int>(0, -1);
         }
 
-        public float gridYToWroldPositionZ(int a_GridY)
+        public float gridYToWorldPositionZ(int a_GridY)
         {
             return transform.position.z + (a_GridY - _YCount * 0.5f + 0.5f) * LaneWidth;
         }
