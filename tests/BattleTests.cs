@@ -45,7 +45,7 @@ namespace tests
 
         static AIManager king() { return GameObject.Find("statue_left").GetComponent<AIManager>(); }
 
-        static IMovement[] units(AIManager king, RoleType type) { return king.getSoliders()[type].ToArray(); }
+        static IMovement[] units(AIManager king, RoleType type) { return king.getSoldiers()[type].ToArray(); }
 
         static float hp(Component c) { return c.GetComponent<CouldAttack>().CurrHP; }
 

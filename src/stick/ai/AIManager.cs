@@ -180,7 +180,7 @@ namespace stick.ai
             this.Gold = this._server.getInitGold(levelID, isLeft);
         }
 
-        public Dictionary<RoleType, List<IMovement>> getSoliders() { return this.type_movements; }
+        public Dictionary<RoleType, List<IMovement>> getSoldiers() { return this.type_movements; }
         public IMovement FindAIBySerializationId(int serializationId)
         {
             if (id_movements.ContainsKey(serializationId))

@@ -84,7 +84,7 @@ namespace stick.ai
         private void fileKing(AIManager a_King, Pair<int> a_Border)
         {
             int bottom = _XCount, top = -1;
-            foreach (List<IMovement> movements in a_King.getSoliders().Values)
+            foreach (List<IMovement> movements in a_King.getSoldiers().Values)
             {
                 foreach (IMovement m in movements)
                 {
