@@ -34,7 +34,7 @@ namespace guid
         /// </summary>
         public static void showGuid(RectTransform target, string text, Action onComplete, Action onSkip)
         {
-            Transform canvas = utils.UIUtils.findCanvans(target).transform;
+            Transform canvas = utils.UIUtils.findCanvas(target).transform;
             Transform node = canvas.Find("GuidComponent");
             if (null == node)
             {

@@ -33,7 +33,7 @@ namespace utils
             seq.Play();
         }
 
-        public static Canvas findCanvans(Transform in_Trans)
+        public static Canvas findCanvas(Transform in_Trans)
         {
             var tmp_Trans = in_Trans;
             while (tmp_Trans != null)

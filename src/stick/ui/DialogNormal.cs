@@ -58,7 +58,7 @@ namespace stick.ui
         {
             // Looks up an existing dialog under the canvas first, so repeated calls reuse one
             // instance instead of stacking copies.
-            Transform canvas = utils.UIUtils.findCanvans(currNode).transform;
+            Transform canvas = utils.UIUtils.findCanvas(currNode).transform;
             var ret = canvas.Find("DialogNormal");
 
             if (null == ret)
