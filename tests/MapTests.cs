@@ -203,9 +203,9 @@ namespace tests
             StartToMainMenu();
             GuidStrategy guide = GuidStrategy.Instance;
             Assert.True(guide.needMapGuid(ESMap.OpenUpgrade));
-            guide.completMapGuid(ESMap.OpenShop);
+            guide.completeMapGuid(ESMap.OpenShop);
             Assert.True(guide.needMapGuid(ESMap.OpenUpgrade));
-            guide.completMapGuid(ESMap.OpenUpgrade);
+            guide.completeMapGuid(ESMap.OpenUpgrade);
             Assert.False(guide.needMapGuid(ESMap.OpenUpgrade));
             Assert.True(guide.needMapGuid(ESMap.OpenShop));
             guide.skipMapGuid();

@@ -46,7 +46,7 @@ namespace guid
             return getProgress(EFGuidIndex.MapGuid) == (int)step;
         }
 
-        public void completMapGuid(ESMap step)
+        public void completeMapGuid(ESMap step)
         {
             if (getProgress(EFGuidIndex.MapGuid) == (int)step)
                 setProgress(EFGuidIndex.MapGuid, (int)step + 1);

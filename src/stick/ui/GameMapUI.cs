@@ -305,7 +305,7 @@ namespace stick.ui
                 {
                     GuidComponent.showGuid(ui_map.Find("layer_ui").Find("btn_upgrade") as RectTransform , "点击进入角色升级界面" , 
                         ()=>{
-                            GuidStrategy.Instance.completMapGuid(ESMap.OpenUpgrade);
+                            GuidStrategy.Instance.completeMapGuid(ESMap.OpenUpgrade);
                         } ,()=>{
                             GuidStrategy.Instance.skipMapGuid();
                         } 
@@ -315,7 +315,7 @@ namespace stick.ui
                 {
                     GuidComponent.showGuid(ui_map.Find("layer_ui").Find("btn_shop") as RectTransform , "点击进入商城界面" , 
                         ()=>{
-                            GuidStrategy.Instance.completMapGuid(ESMap.OpenShop);
+                            GuidStrategy.Instance.completeMapGuid(ESMap.OpenShop);
                         } ,()=>{
                             GuidStrategy.Instance.skipMapGuid();
                         } 
