@@ -20,7 +20,7 @@ namespace player
         {
             string streaming = PrepareStreamingAssets(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"));
             Directory.CreateDirectory(saveDir);
-            stick.dao.Server.destoryInstance();
+            stick.dao.Server.destroyInstance();
             Engine.Reset();
             Engine.SetDataPaths(streaming, Path.GetFullPath(saveDir));
             Scenes.RegisterAll();

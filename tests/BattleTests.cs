@@ -145,7 +145,7 @@ namespace tests
             Assert.Null(Find("ui_map/layer_aim/btn_1").transform.Find("map_lock"));
             Assert.Equal((diamond + 20).ToString(), TextAt("ui_map/layer_ui/img_diamond/text"));
             Assert.Equal("1", TextAt("ui_map/layer_ui/img_upgrade/text"));
-            Server.destoryInstance();
+            Server.destroyInstance();
             Assert.Equal(2, server.getGameProgress(_progress).time);
         }
 

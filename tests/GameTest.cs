@@ -30,7 +30,7 @@ namespace tests
         /// </summary>
         protected static void ResetGameSingletons()
         {
-            stick.dao.Server.destoryInstance();
+            stick.dao.Server.destroyInstance();
             typeof(stick.dao.XMLConfigure).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 

@@ -60,7 +60,7 @@ namespace tests
         /// </summary>
         static void reloadMainMenu()
         {
-            Server.destoryInstance();
+            Server.destroyInstance();
             SceneManager.LoadScene("MainScene");
             Engine.Run(0.5f);
         }

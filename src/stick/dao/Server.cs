@@ -30,7 +30,7 @@ namespace stick.dao
         /// <summary>
         /// Closes both databases.
         /// </summary>
-        public static void destoryInstance()
+        public static void destroyInstance()
         {
             if (_instance != null)
             {

@@ -69,7 +69,7 @@ namespace stick.ui
             if(p_nGameTmpConfigure.isFirstEnterGame())
             {
                 Application.quitting += ()=>{
-                    Server.destoryInstance();
+                    Server.destroyInstance();
                 };
                 p_nGameTmpConfigure.enterGame();
             }
