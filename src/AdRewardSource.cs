@@ -1,5 +1,5 @@
 /// <summary>
-/// What a rewarded video pays for; DialogResult passes ARSResultDouble as the plain number 8.
+/// What a rewarded video pays for.
 /// </summary>
 public enum AdRewardSource
 {

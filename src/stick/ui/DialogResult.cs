@@ -168,8 +168,8 @@ namespace stick.ui
             // The gem count passed here is the reward already shown, so it is granted once more,
             // which doubles the total.
             AdReward reward = new AdReward(this.uuid,
-                17,
-                8,
+                (int)stick.dao.EventSource.ESEncourageD,
+                (int)AdRewardSource.ARSResultDouble,
                 this._diamond,
                 string.Format("已获得{0}宝石奖励", this._diamond),
                 "未完整观看视频广告，无法获取双倍奖励");
