@@ -595,9 +595,8 @@ namespace stick.ai
                 {
                     if (a_FrontFloor[j] != null)
                     {
-                        // This flag is true when at least one ground target
-                        // exists. In that case the ground-only list is used, and otherwise the
-                        // mixed list.
+                        // At least one ground target exists: the ground-only list is used, and
+                        // otherwise the mixed list.
                         has_floor = true;
                     }
                 }
